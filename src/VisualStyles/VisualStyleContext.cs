@@ -1,6 +1,5 @@
 using System;
 using Skybound.VisualStyles.Subclasses;
-using Skybound.VisualStyles.Security;
 using System.Windows.Forms;
 
 namespace Skybound.VisualStyles

@@ -6,6 +6,8 @@ using System.Windows.Forms;
 using Skybound.Windows.Graphics;
 using Skybound.Windows.InteropServices;
 using Skybound.VisualStyles.Rendering;
+using ButtonRenderer = Skybound.VisualStyles.Rendering.ButtonRenderer;
+using TrackBarRenderer = Skybound.VisualStyles.Rendering.TrackBarRenderer;
 
 namespace Skybound.VisualStyles.Subclasses
 {
@@ -112,11 +114,11 @@ namespace Skybound.VisualStyles.Subclasses
             switch (m.Msg)
             {
                 // CheckBox/RadioButton messages
-                case (int)User32.Message.WM_SETFOCUS:
+                case Msgs.WM_SETFOCUS:
                     FocusedControl = Control.FromHandle(m.HWnd);
                     return false; // Process default window procedure as well
 
-                case (int)User32.Message.WM_KILLFOCUS:
+                case Msgs.WM_KILLFOCUS:
                     // If this control lost focus while it is the focused control, release the pressed
                     // state when it is also hot, so that it is repainted unpressed.
                     Control control = Control.FromHandle(m.HWnd);
@@ -132,10 +134,10 @@ namespace Skybound.VisualStyles.Subclasses
                     return false; // Process default window procedure as well
 
                 // Mouse move/down/up/leave tracking
-                case (int)User32.Message.WM_MOUSEMOVE:
+                case Msgs.WM_MOUSEMOVE:
                     return WmMouseMove(ref m);
 
-                case (int)User32.Message.WM_LBUTTONDOWN:
+                case Msgs.WM_LBUTTONDOWN:
                     IsMouseDown = true;
 
                     // The message is handed on here, not by returning false, so the check on the
@@ -151,19 +153,19 @@ namespace Skybound.VisualStyles.Subclasses
                     // Don't call base wndproc again
                     return true;
 
-                case (int)User32.Message.WM_LBUTTONDBLCLK:
+                case Msgs.WM_LBUTTONDBLCLK:
                     IsMouseDown = true;
 
                     return false; // Process default window procedure as well
 
                 // Clearing the flag before default processing ensures that any repaint triggered
                 // by the click is drawn unpressed.
-                case (int)User32.Message.WM_LBUTTONUP: // 'UP' operation requires IsMouseDown property be false
+                case Msgs.WM_LBUTTONUP: // 'UP' operation requires IsMouseDown property be false
                     IsMouseDown = false;
 
                     return false; // Process default window procedure as well
 
-                case (int)User32.Message.WM_MOUSELEAVE:
+                case Msgs.WM_MOUSELEAVE:
                     // If this is the last known HotControl, remove our hot tracking
                     if (HotControl == Control)
                         HotControl = null;
@@ -171,9 +173,9 @@ namespace Skybound.VisualStyles.Subclasses
                     break;
 
                 // Custom paint requests
-                case (int)User32.Message.WM_PAINT:
-                case (int)User32.Message.WM_ERASEBKGND:
-                case (int)User32.Message.WM_PRINTCLIENT:
+                case Msgs.WM_PAINT:
+                case Msgs.WM_ERASEBKGND:
+                case Msgs.WM_PRINTCLIENT:
                     // Only ButtonBase controls with FlatStyle.Standard get themed painting; other
                     // flat styles are painted by the control itself, and handling the message here
                     // prevents the base class from painting over them.

@@ -71,7 +71,7 @@ namespace Skybound.VisualStyles.Subclasses
 				m.Result = (IntPtr)(-1);
 				return true;
 
-			case WM_REFLECT_DRAWITEM:
+			case Msgs.WM_REFLECT + Msgs.WM_DRAWITEM:
 				return this.WmReflectDrawItem(ref m);
 			}
 

@@ -25,7 +25,7 @@ namespace Skybound.VisualStyles.Subclasses
 			switch (m.Msg)
 			{
 				case WM_CTLCOLOREDIT:
-				case WM_CTLCOLORSTATIC:
+				case Msgs.WM_CTLCOLORSTATIC:
 					return OnWmCtlColor(ref m);
 			}
 			return base.ProcessMessage(ref m);
@@ -57,7 +57,7 @@ namespace Skybound.VisualStyles.Subclasses
 
 			if (canDraw)
 				// draw the text with a transparent background
-				SetBkMode(m.WParam, TRANSPARENT);
+				SetBkMode(m.WParam, 1); // TRANSPARENT
 			
 			// handle the original message without actually painting the background
 			this.BaseWndProc(ref m);

@@ -55,7 +55,9 @@ namespace Skybound.VisualStyles.Subclasses
             // These bind to non-public Control members by name. CreateDelegate throws when a name
             // does not resolve on the control's type.
             _ShouldSerializeBackColor = Delegate.CreateDelegate(typeof(ShouldSerializeMethod), control, "ShouldSerializeBackColor") as ShouldSerializeMethod;
-            _GetTopLevelControl = Delegate.CreateDelegate(typeof(GetTopLevelControlMethod), control, "get_TopLevelControlInternal") as GetTopLevelControlMethod;
+            // Runtimes without the internal getter (Mono) bind the public one.
+            _GetTopLevelControl = (Delegate.CreateDelegate(typeof(GetTopLevelControlMethod), control, "get_TopLevelControlInternal", false, false)
+                ?? Delegate.CreateDelegate(typeof(GetTopLevelControlMethod), control, "get_TopLevelControl")) as GetTopLevelControlMethod;
         }
 
         public bool ShouldSerializeBackColor()
@@ -476,11 +478,11 @@ namespace Skybound.VisualStyles.Subclasses
         {
             switch (m.Msg)
             {
-                case (int)WindowsMessage.WindowPositionChanging: return WmWindowPosChanging(ref m);
-                case (int)WindowsMessage.EraseBackground: return WmEraseBkgnd(ref m);
-                case (int)WindowsMessage.Paint: return WmPaint(ref m);
-                case (int)WindowsMessage.Print: return WmPrint(ref m);
-                case (int)WindowsMessage.PrintClient: return WmPrintClient(ref m);
+                case Msgs.WM_WINDOWPOSCHANGING: return WmWindowPosChanging(ref m);
+                case Msgs.WM_ERASEBKGND: return WmEraseBkgnd(ref m);
+                case Msgs.WM_PAINT: return WmPaint(ref m);
+                case Msgs.WM_PRINT: return WmPrint(ref m);
+                case Msgs.WM_PRINTCLIENT: return WmPrintClient(ref m);
                 case 0x85: return WmNcPaint(ref m);
                 case 0x128: return WmUpdateUIState(ref m);
             }
@@ -693,7 +695,7 @@ namespace Skybound.VisualStyles.Subclasses
                     // An lParam of 4 asks the parent to paint its client area. When the parent's
                     // subclass does not handle the message, the control falls back to painting its
                     // own background.
-                    Message message = Message.Create(parentHandle, (int)WindowsMessage.PrintClient, dc.Handle, new IntPtr(4));
+                    Message message = Message.Create(parentHandle, Msgs.WM_PRINTCLIENT, dc.Handle, new IntPtr(4));
                     // Calling PreProcessMessage directly means a parent with themes disabled, or
                     // visual styles off, returns false and hands the work to the fallback.
                     paintTransparentBackground = !parentSubclass.PreProcessMessage(ref message);
@@ -756,7 +758,7 @@ namespace Skybound.VisualStyles.Subclasses
 
         private bool HasClientEdge
         {
-            get { return (User32.GetWindowLong(Handle, unchecked((uint)GetWindowLongParameters.GWL_EXSTYLE)) & (uint)WindowStylesEx.WS_EX_CLIENTEDGE) == (uint)WindowStylesEx.WS_EX_CLIENTEDGE; }
+            get { return (User32.GetWindowLong(Handle, User32.GWL_EXSTYLE) & (uint)User32.WS_EX_CLIENTEDGE) == (uint)User32.WS_EX_CLIENTEDGE; }
         }
 
         private bool WmNcPaint(ref Message m)
@@ -812,12 +814,12 @@ namespace Skybound.VisualStyles.Subclasses
         {
             // The initial cue state is read from the window. After that, WM_UPDATEUISTATE (0x128)
             // keeps it current.
-            UpdateUIState(User32.SendMessage(Handle, (int)WindowsMessage.QueryUIState, 0, 0));
+            UpdateUIState(User32.SendMessage(Handle, Msgs.WM_QUERYUISTATE, 0, 0));
         }
 
         private void UpdateUIState(int value)
         {
-            ShowFocusCues = ((value & (int)UIState.HideFocus) == 0);
+            ShowFocusCues = ((value & User32.UISF_HIDEFOCUS) == 0);
             // Bit 0x2 hides keyboard accelerators, and HideFocus hides focus rectangles. A cleared
             // bit means the cue is shown.
             ShowKeyboardCues = ((value & 0x2) == 0);

@@ -41,7 +41,7 @@ namespace Skybound.VisualStyles.Subclasses
 		{
 			switch (m.Msg)
 			{
-				case WM_COMMAND: return WmCommand(ref m);
+				case Msgs.WM_COMMAND: return WmCommand(ref m);
 			}
 			return base.ProcessMessage(ref m);
 		}

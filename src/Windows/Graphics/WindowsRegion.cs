@@ -39,7 +39,7 @@ namespace Skybound.Windows.Graphics
 		/// GetHrgn needs a Graphics; the 1x1 bitmap exists only to supply one and lives for the
 		/// whole process.
 		/// </summary>
-		private static readonly Graphics MeasureGraphics = Graphics.FromImage(new Bitmap(1, 1));
+		private static readonly System.Drawing.Graphics MeasureGraphics = System.Drawing.Graphics.FromImage(new Bitmap(1, 1));
 
 		public WindowsRegion(Region region)
 		{

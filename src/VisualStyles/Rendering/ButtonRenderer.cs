@@ -144,7 +144,7 @@ namespace Skybound.VisualStyles.Rendering
             Rectangle contentBounds = bounds;
 
             // obtain a GDI+ graphics object that can be used to paint non-themed items that must be painted over the theme elements
-            Graphics graphics = Graphics.FromHdcInternal(dc.Handle);
+            Graphics graphics = Graphics.FromHdc(dc.Handle);
             // The finally block disposes the Graphics object even if image or text painting
             // throws.
             try

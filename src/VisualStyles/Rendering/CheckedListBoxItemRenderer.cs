@@ -152,7 +152,7 @@ namespace Skybound.VisualStyles.Rendering
 				}
 
 				// Draw the item's text
-				using (Graphics g = Graphics.FromHdcInternal(buffer.Handle))
+				using (Graphics g = Graphics.FromHdc(buffer.Handle))
 				{
 					using (StringFormat format = new StringFormat())
 					using (Brush textBrush = new SolidBrush(textColor))

@@ -89,7 +89,7 @@ namespace Skybound.VisualStyles.Rendering
 					// the caption gap.
 					if (rightToLeft) point += new Size(textRect.Width, 0);
 
-					Graphics g = Graphics.FromHdcInternal(dc.Handle);
+					Graphics g = Graphics.FromHdc(dc.Handle);
 					try
 					{
 						using (Brush brush = new SolidBrush(color))

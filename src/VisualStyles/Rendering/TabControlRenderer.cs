@@ -469,7 +469,7 @@ internal sealed class TabControlRenderer
 
 			if (tabControl.DrawMode == TabDrawMode.OwnerDrawFixed)
 			{
-				using (Graphics g = Graphics.FromHdcInternal(hdc))
+				using (Graphics g = Graphics.FromHdc(hdc))
 				{
 					for (int i = 0; i < tabControl.TabCount; i++)
 					{

@@ -707,7 +707,7 @@ namespace Skybound.VisualStyles.Subclasses
             if (paintTransparentBackground)
             {
                 Point origin = dc.OffsetOrigin(-location.X, -location.Y);
-                using (var g = Graphics.FromHdcInternal(dc.Handle))
+                using (var g = Graphics.FromHdc(dc.Handle))
                 {
                     InvokePaintBackground(Control, g, ClientRectangle);
                 }

@@ -31,7 +31,7 @@ namespace Skybound.VisualStyles.Subclasses
 			// painting ends.
 			Point oldOrigin = dc.OffsetOrigin(-bounds.X, -bounds.Y);
 
-			using (Graphics g = Graphics.FromHdcInternal(dc.Handle))
+			using (Graphics g = Graphics.FromHdc(dc.Handle))
 			{
 				// The clip rectangle is moved by the same amount to stay in the shifted
 				// coordinates.

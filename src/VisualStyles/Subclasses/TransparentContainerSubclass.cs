@@ -87,7 +87,7 @@ namespace Skybound.VisualStyles.Subclasses
 				Label label = Control as Label;
 				if (label.Image != null)
 				{
-					Graphics g = Graphics.FromHdcInternal(dc.Handle);
+					Graphics g = Graphics.FromHdc(dc.Handle);
 					try
 					{
 						DrawImage(g, label.Image, bounds, label.ImageAlign);
@@ -108,7 +108,7 @@ namespace Skybound.VisualStyles.Subclasses
 				// coordinate space.
 				clipBounds.Offset(-bounds.X, -bounds.Y);
 
-				Graphics g = Graphics.FromHdcInternal(dc.Handle);
+				Graphics g = Graphics.FromHdc(dc.Handle);
 				try
 				{
 					InvokePaint(Control, g, clipBounds);

@@ -600,7 +600,17 @@ namespace WindowsStandIn
 				PixelOffsetMode pixelOffset = g.PixelOffsetMode;
 				g.InterpolationMode = InterpolationMode.NearestNeighbor;
 				g.PixelOffsetMode = PixelOffsetMode.Half;
-				if (dest != null) g.DrawImage(image, dest, source, GraphicsUnit.Pixel);
+				if (dest != null)
+				{
+					// the source rectangle's corners go to the three points, mirrored or turned as they say
+					GraphicsState state = g.Save();
+					g.MultiplyTransform(new Matrix(
+						(dest[1].X - dest[0].X) / (float)source.Width, (dest[1].Y - dest[0].Y) / (float)source.Width,
+						(dest[2].X - dest[0].X) / (float)source.Height, (dest[2].Y - dest[0].Y) / (float)source.Height,
+						dest[0].X, dest[0].Y));
+					g.DrawImage(image, new Rect(0, 0, source.Width, source.Height), source, GraphicsUnit.Pixel);
+					g.Restore(state);
+				}
 				else g.DrawImage(image, destRect, source, GraphicsUnit.Pixel);
 				g.InterpolationMode = interpolation;
 				g.PixelOffsetMode = pixelOffset;

@@ -1,0 +1,190 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using Skybound.VisualStyles.Rendering;
+using Xunit;
+using TrackBarRenderer = Skybound.VisualStyles.Rendering.TrackBarRenderer;
+
+namespace Skybound.VisualStyles.Tests
+{
+	/// <summary>
+	/// Subclassed controls painted through their subclass; the colours are those of the
+	/// stand-in's plain theme (pane and selected tab white, other tabs grey, frames grey-blue).
+	/// </summary>
+	public class PaintingTests
+	{
+		static readonly Color White = Color.White, Tab = Color.FromArgb(0xDC, 0xDA, 0xD0), Frame = Color.FromArgb(0x91, 0x9B, 0x9C);
+
+		static void AssertPixel(Color expected, Bitmap image, int x, int y)
+		{
+			Assert.True((expected.ToArgb() & 0xFFFFFF) == (image.GetPixel(x, y).ToArgb() & 0xFFFFFF), x + "," + y + " " + image.GetPixel(x, y));
+		}
+
+		/// <summary>A point inside a tab clear of its text and of the selected tab, which overlaps its neighbours.</summary>
+		static Point Inside(Rectangle r, bool selected) { return new Point(selected ? r.X + 3 : r.Right - 4, r.Y + r.Height / 2); }
+
+		[Fact]
+		public void TabControlPaintsPaneAndTabsWhereTheTabsAre()
+		{
+			Ui.Run(delegate
+			{
+				using (Form form = new Form())
+				{
+					TabControl top = new TabControl { Size = new Size(200, 120) };
+					TabControl bottom = new TabControl { Location = new Point(0, 130), Size = new Size(200, 120), Alignment = TabAlignment.Bottom };
+					foreach (TabControl tabs in new[] { top, bottom })
+					{
+						tabs.TabPages.Add("One");
+						tabs.TabPages.Add("Two");
+					}
+					form.ClientSize = new Size(220, 260);
+					form.Controls.AddRange(new Control[] { top, bottom });
+					Ui.Show(form);
+
+					using (Bitmap image = Painter.Print(top))
+					{
+						Rectangle display = top.DisplayRectangle;
+						AssertPixel(White, image, display.X + display.Width / 2, display.Y + display.Height / 2);
+						Point selected = Inside(top.GetTabRect(0), true), other = Inside(top.GetTabRect(1), false);
+						AssertPixel(White, image, selected.X, selected.Y);
+						AssertPixel(Tab, image, other.X, other.Y);
+					}
+
+					// the strip is drawn upright, then turned over onto the bottom edge
+					using (Bitmap image = Painter.Print(bottom))
+					{
+						Point selected = Inside(bottom.GetTabRect(0), true), other = Inside(bottom.GetTabRect(1), false);
+						AssertPixel(White, image, selected.X, selected.Y);
+						AssertPixel(Tab, image, other.X, other.Y);
+					}
+				}
+			});
+		}
+
+		[Fact]
+		public void GroupBoxFrameLeavesAGapForItsCaption()
+		{
+			Ui.Run(delegate
+			{
+				using (Form form = new Form())
+				{
+					GroupBox captioned = new GroupBox { Text = "Caption", Size = new Size(150, 80) };
+					GroupBox plain = new GroupBox { Text = "", Location = new Point(0, 90), Size = new Size(150, 80) };
+					form.Controls.AddRange(new Control[] { captioned, plain });
+					Ui.Show(form);
+
+					int fontHeight = captioned.Font.Height;
+					using (Bitmap image = Painter.Print(captioned))
+					{
+						int y = FrameTop(image, 140);
+						Assert.InRange(y, 1, fontHeight);
+						Assert.NotEqual(Frame.ToArgb() & 0xFFFFFF, image.GetPixel(6, y).ToArgb() & 0xFFFFFF);
+						AssertPixel(Frame, image, 0, y + 10);
+					}
+
+					using (Bitmap image = Painter.Print(plain))
+					{
+						AssertPixel(Frame, image, 75, fontHeight / 2);
+						AssertPixel(Frame, image, 6, fontHeight / 2);
+						Assert.NotEqual(Frame.ToArgb() & 0xFFFFFF, image.GetPixel(75, fontHeight / 2 - 2).ToArgb() & 0xFFFFFF);
+					}
+				}
+			});
+		}
+
+		/// <summary>The row of the frame's top line, found in column x.</summary>
+		static int FrameTop(Bitmap image, int x)
+		{
+			for (int y = 0; y < image.Height; y++)
+				if ((image.GetPixel(x, y).ToArgb() & 0xFFFFFF) == (Frame.ToArgb() & 0xFFFFFF)) return y;
+			return -1;
+		}
+
+		[Fact]
+		public void PanelShowsItsParentBehindIt()
+		{
+			Ui.Run(delegate
+			{
+				using (Form form = new Form { BackColor = Color.Navy })
+				{
+					Panel panel = new Panel { Size = new Size(100, 50) };
+					form.Controls.Add(panel);
+					Ui.Show(form);
+					using (Bitmap image = Painter.Print(panel))
+						AssertPixel(Color.Navy, image, 50, 25);
+				}
+			});
+		}
+
+		[Fact]
+		public void TrackBarDrawsThumbAtItsValueWithTicksBesideIt()
+		{
+			Ui.Run(delegate
+			{
+				using (Form form = new Form())
+				{
+					TrackBar bar = new TrackBar { Size = new Size(200, 45), TickStyle = TickStyle.Both, Value = 4 };
+					form.Controls.Add(bar);
+					Ui.Show(form);
+					Rectangle thumb = TrackBarRenderer.GetThumbRectangle(bar);
+					using (Bitmap image = Painter.Print(bar))
+					{
+						AssertPixel(Color.FromArgb(0x1C, 0x51, 0x80), image, thumb.X, thumb.Y + thumb.Height / 2);
+						AssertPixel(SystemColors.ControlDark, image, thumb.X + thumb.Width / 2, thumb.Top - 3);
+						AssertPixel(SystemColors.ControlDark, image, thumb.X + thumb.Width / 2, thumb.Bottom + 2);
+					}
+				}
+			});
+		}
+
+		[Fact]
+		public void ThemePaintDrawsPartsAndReadsTheTheme()
+		{
+			Ui.Run(delegate
+			{
+				using (Form form = new Form())
+				{
+					UserControl view = new UserControl();
+					form.Controls.Add(view);
+					Ui.Show(form);
+					using (Bitmap image = new Bitmap(100, 40))
+					using (Graphics g = Graphics.FromImage(image))
+					{
+						g.Clear(Color.Red);
+						ThemePaint.Draw(g, view, ThemeClasses.Tab, ThemeParts.TabPane, 0, new Rectangle(0, 0, 100, 40), new Rectangle(0, 0, 50, 40));
+						AssertPixel(White, image, 25, 20);
+						AssertPixel(Color.Red, image, 75, 20);
+					}
+
+					Assert.Equal(Color.Black.ToArgb(), ThemePaint.GetForeColor(view, ThemeClasses.Button, ThemeParts.ButtonPushButton, 1).ToArgb());
+					Assert.Equal(Color.Empty, ThemePaint.GetColor(view, "NoSuchClass", 1, 1, ThemeColor.Text));
+					Assert.Equal(Rectangle.FromLTRB(3, 3, 97, 17), ThemePaint.AdjustContentRectangle(view, ThemeClasses.Button, ThemeParts.ButtonPushButton, 1, new Rectangle(0, 0, 100, 20)));
+					Assert.Equal(1, ThemePaint.GetBorderWidth(view, ThemeClasses.Edit));
+					Assert.Equal(8, ThemePaint.GetProgressChunkWidth(view));
+					Assert.Equal(2, ThemePaint.GetProgressChunkSpace(view));
+				}
+			});
+		}
+
+		[Fact]
+		public void DrawBackgroundFillsOwnBackColorAndNeedsAControl()
+		{
+			Ui.Run(delegate
+			{
+				using (Form form = new Form())
+				{
+					UserControl view = new UserControl { BackColor = Color.Green };
+					form.Controls.Add(view);
+					Ui.Show(form);
+					using (Bitmap image = new Bitmap(20, 20))
+					using (Graphics g = Graphics.FromImage(image))
+					{
+						ThemePaint.DrawBackground(g, view, new Rectangle(0, 0, 20, 20));
+						AssertPixel(Color.Green, image, 10, 10);
+						Assert.Throws<ArgumentNullException>(() => ThemePaint.DrawBackground(g, null, new Rectangle(0, 0, 20, 20)));
+					}
+				}
+			});
+		}
+	}
+}

@@ -81,29 +81,26 @@ namespace WindowsStandIn
 		private static readonly Dictionary<IntPtr, object> Objects = new Dictionary<IntPtr, object>();
 		private static long NextHandle = 0x10000;
 
+		// the library's finalizers release objects from the finalizer thread
 		public static IntPtr Add(object value)
 		{
-			IntPtr handle = new IntPtr(NextHandle += 8);
-			Objects[handle] = value;
-			return handle;
+			lock (Objects)
+			{
+				IntPtr handle = new IntPtr(NextHandle += 8);
+				Objects[handle] = value;
+				return handle;
+			}
 		}
 
-		public static void Put(IntPtr handle, object value) { Objects[handle] = value; }
+		public static void Put(IntPtr handle, object value) { lock (Objects) Objects[handle] = value; }
 
 		public static T Get<T>(IntPtr handle) where T : class
 		{
 			object value;
-			return Objects.TryGetValue(handle, out value) ? value as T : null;
+			lock (Objects) return Objects.TryGetValue(handle, out value) ? value as T : null;
 		}
 
-		public static IntPtr HandleOf(object value)
-		{
-			foreach (KeyValuePair<IntPtr, object> pair in Objects)
-				if (pair.Value == value) return pair.Key;
-			return IntPtr.Zero;
-		}
-
-		public static bool Remove(IntPtr handle) { return Objects.Remove(handle); }
+		public static bool Remove(IntPtr handle) { lock (Objects) return Objects.Remove(handle); }
 
 		// --- marshalling helpers ---
 

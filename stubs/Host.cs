@@ -2,6 +2,7 @@
 // in libwinstandin.so the managed functions that do the work over Mono's controls and System.Drawing.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -68,12 +69,6 @@ namespace WindowsStandIn
 				set(name, Marshal.GetFunctionPointerForDelegate(d));
 				Marshal.FreeHGlobal(name);
 			}
-		}
-
-		private static IEnumerable<Delegate> Concat(this IEnumerable<Delegate> a, IEnumerable<Delegate> b)
-		{
-			foreach (Delegate d in a) yield return d;
-			foreach (Delegate d in b) yield return d;
 		}
 
 		// --- handle table shared by every kind of object (HDC values are graphics pointers) ---

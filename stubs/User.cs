@@ -15,6 +15,7 @@ namespace WindowsStandIn
 		private static readonly Type XplatUI = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
 		private static readonly Type Msg = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
 		private const BindingFlags Any = BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+		private static readonly MethodInfo XplatSend = XplatUI.GetMethod("SendMessage", Any, null, new[] { typeof(IntPtr), Msg, typeof(IntPtr), typeof(IntPtr) }, null);
 
 		public static IEnumerable<Delegate> Entries()
 		{
@@ -32,8 +33,7 @@ namespace WindowsStandIn
 		/// <summary>Delivers a message through Mono's window procedures, so subclasses see it.</summary>
 		public static IntPtr Send(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam)
 		{
-			MethodInfo send = XplatUI.GetMethod("SendMessage", Any, null, new[] { typeof(IntPtr), Msg, typeof(IntPtr), typeof(IntPtr) }, null);
-			return (IntPtr)send.Invoke(null, new object[] { hwnd, Enum.ToObject(Msg, msg), wParam, lParam });
+			return (IntPtr)XplatSend.Invoke(null, new object[] { hwnd, Enum.ToObject(Msg, msg), wParam, lParam });
 		}
 
 		// --- windows ---

@@ -602,21 +602,47 @@ namespace WindowsStandIn
 				g.PixelOffsetMode = PixelOffsetMode.Half;
 				if (dest != null)
 				{
-					// the source rectangle's corners go to the three points, mirrored or turned as they say
+					// the source rectangle's corners go to the three points, mirrored or turned as they say; a mirrored
+					// axis that runs backwards counts its first pixel in, as GDI does for a negative extent
+					int dx1 = dest[1].X - dest[0].X, dy1 = dest[1].Y - dest[0].Y, dx2 = dest[2].X - dest[0].X, dy2 = dest[2].Y - dest[0].Y;
+					bool mirrored = dx1 * dy2 - dy1 * dx2 < 0;
+					Point shift = new Point(mirrored && dx1 + dx2 < 0 ? 1 : 0, mirrored && dy1 + dy2 < 0 ? 1 : 0);
 					GraphicsState state = g.Save();
 					g.MultiplyTransform(new Matrix(
-						(dest[1].X - dest[0].X) / (float)source.Width, (dest[1].Y - dest[0].Y) / (float)source.Width,
-						(dest[2].X - dest[0].X) / (float)source.Height, (dest[2].Y - dest[0].Y) / (float)source.Height,
-						dest[0].X, dest[0].Y));
+						dx1 / (float)source.Width, dy1 / (float)source.Width, dx2 / (float)source.Height, dy2 / (float)source.Height,
+						dest[0].X + shift.X, dest[0].Y + shift.Y));
 					g.DrawImage(image, new Rect(0, 0, source.Width, source.Height), source, GraphicsUnit.Pixel);
 					g.Restore(state);
 				}
-				else g.DrawImage(image, destRect, source, GraphicsUnit.Pixel);
+				else if (destRect.Size == source.Size || destRect.Width <= 0 || destRect.Height <= 0) g.DrawImage(image, destRect, source, GraphicsUnit.Pixel);
+				else using (Bitmap stretched = Stretch(image, source, destRect.Size))
+					g.DrawImage(stretched, destRect, new Rect(Point.Empty, destRect.Size), GraphicsUnit.Pixel);
 				g.InterpolationMode = interpolation;
 				g.PixelOffsetMode = pixelOffset;
 				End(dc, g);
 			}
 			return 1;
+		}
+
+		/// <summary>
+		/// The source rectangle stretched to a size by taking the nearest pixel, as GDI's default stretch
+		/// mode does; libgdiplus would blend the edges with what lies outside the image.
+		/// </summary>
+		private static unsafe Bitmap Stretch(Bitmap image, Rect source, Size size)
+		{
+			Bitmap stretched = new Bitmap(size.Width, size.Height, PixelFormat.Format32bppRgb);
+			BitmapData from = image.LockBits(new Rect(Point.Empty, image.Size), ImageLockMode.ReadOnly, PixelFormat.Format32bppRgb);
+			BitmapData to = stretched.LockBits(new Rect(Point.Empty, size), ImageLockMode.WriteOnly, PixelFormat.Format32bppRgb);
+			for (int y = 0; y < size.Height; y++)
+			{
+				int* row = (int*)(to.Scan0 + y * to.Stride);
+				int* sourceRow = (int*)(from.Scan0 + Math.Min(Math.Max(source.Y + y * source.Height / size.Height, 0), image.Height - 1) * from.Stride);
+				for (int x = 0; x < size.Width; x++)
+					row[x] = sourceRow[Math.Min(Math.Max(source.X + x * source.Width / size.Width, 0), image.Width - 1)];
+			}
+			image.UnlockBits(from);
+			stretched.UnlockBits(to);
+			return stretched;
 		}
 
 		static int BitBlt(IntPtr hdc, int x, int y, int width, int height, IntPtr src, int xSrc, int ySrc, int rop)

@@ -1,5 +1,6 @@
 // Stand-in for the Windows API on Mono: not part of the library. A plain theme for uxtheme
-// (flat fills and frames from a small table), the activation context calls of kernel32, and comctl32.
+// (flat fills and frames from a small table, and a theme file holding the tab body image), the
+// activation context and module calls of kernel32, and comctl32.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -209,8 +210,54 @@ namespace WindowsStandIn
 			return 0;
 		}
 
-		static int GetThemeFilename(IntPtr h, int part, int state, int property, IntPtr buffer, int size) { return Fail; }
-		static int GetCurrentThemeName(IntPtr name, int nameSize, IntPtr color, int colorSize, IntPtr size, int sizeSize) { return Fail; }
+		// --- the plain theme's file: a module holding one image, the body of the tab pane ---
+
+		private const string ThemeFile = @"C:\Windows\Resources\Themes\Plain\Plain.msstyles", BodyFile = @"Plain\TabBody.bmp";
+		private class Module { }
+
+		static int GetThemeFilename(IntPtr h, int part, int state, int property, IntPtr buffer, int size)
+		{
+			ThemeData data = Host.Get<ThemeData>(h);
+			if (data == null || data.Class != "Tab" || part != 9 || property != 3001) return Fail;	// TMT_IMAGEFILE of the pane
+			WriteString(buffer, size, BodyFile);
+			return 0;
+		}
+
+		static int GetCurrentThemeName(IntPtr name, int nameSize, IntPtr color, int colorSize, IntPtr size, int sizeSize)
+		{
+			WriteString(name, nameSize, ThemeFile);
+			WriteString(color, colorSize, "NormalColor");
+			WriteString(size, sizeSize, "NormalSize");
+			return 0;
+		}
+
+		/// <summary>Writes a string as UTF-16 with its terminator, cut to the buffer's characters.</summary>
+		private static void WriteString(IntPtr buffer, int chars, string value)
+		{
+			if (buffer == IntPtr.Zero || chars <= 0) return;
+			value = value.Length < chars ? value : value.Substring(0, chars - 1);
+			for (int i = 0; i < value.Length; i++) Marshal.WriteInt16(buffer, i * 2, value[i]);
+			Marshal.WriteInt16(buffer, value.Length * 2, 0);
+		}
+
+		/// <summary>
+		/// user32 LoadImage from the theme's module: the body image under the body file's resource
+		/// name, white fading to the face colour over its bottom quarter (a DIB section with LR_CREATEDIBSECTION).
+		/// </summary>
+		public static IntPtr LoadImage(IntPtr module, IntPtr name, int type, int load)
+		{
+			if (Host.Get<Module>(module) == null || type != 0 || name.ToInt64() < 0x10000) return IntPtr.Zero;	// IMAGE_BITMAP by name
+			if (!string.Equals(Host.Utf8(name, -1), BodyFile.Replace('\\', '_').Replace('.', '_'), StringComparison.OrdinalIgnoreCase)) return IntPtr.Zero;
+			Bmp body = new Bmp(16, 32, 32) { IsDib = (load & 0x2000) != 0 };
+			Color face = Color.FromArgb(0xEC, 0xE9, 0xD8);
+			for (int y = 0; y < body.H; y++)
+			{
+				int shade = Math.Max(y - body.H * 3 / 4 + 1, 0) * 255 / (body.H / 4);	// 0 white, 255 the face colour
+				Color c = Color.FromArgb(255 - (255 - face.R) * shade / 255, 255 - (255 - face.G) * shade / 255, 255 - (255 - face.B) * shade / 255);
+				for (int x = 0; x < body.W; x++) Marshal.WriteInt32(body.Bits, (y * body.W + x) * 4, c.ToArgb());
+			}
+			return Host.Add(body);
+		}
 
 		// --- kernel32: activation contexts ---
 
@@ -244,8 +291,12 @@ namespace WindowsStandIn
 			return 1;
 		}
 
-		static IntPtr LoadLibrary(IntPtr name) { return IntPtr.Zero; }
-		static int FreeLibrary(IntPtr module) { return 1; }
+		static IntPtr LoadLibrary(IntPtr name)
+		{
+			return string.Equals(Host.Utf16(name, -1), ThemeFile, StringComparison.OrdinalIgnoreCase) ? Host.Add(new Module()) : IntPtr.Zero;
+		}
+
+		static int FreeLibrary(IntPtr module) { return Host.Get<Module>(module) != null && Host.Remove(module) ? 1 : 0; }
 
 		// --- comctl32: Mono's ImageList has no native handle ---
 

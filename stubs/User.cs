@@ -111,7 +111,7 @@ namespace WindowsStandIn
 		}
 
 		static IntPtr LoadBitmap(IntPtr instance, IntPtr name) { return IntPtr.Zero; }
-		static IntPtr LoadImage(IntPtr instance, IntPtr name, int type, int cx, int cy, int load) { return IntPtr.Zero; }
+		static IntPtr LoadImage(IntPtr instance, IntPtr name, int type, int cx, int cy, int load) { return Theme.LoadImage(instance, name, type, load); }
 
 		// --- messages ---
 
@@ -162,8 +162,9 @@ namespace WindowsStandIn
 					return true;
 				case 1049:	// TBM_GETTHUMBRECT
 				case 1050:	// TBM_GETCHANNELRECT
+					// the channel comes in the horizontal layout whatever the orientation, the thumb in client coordinates
 					Rectangle r = msg == 1049 ? thumb : channel;
-					Host.WriteRect(lParam, horizontal ? r : new Rectangle(r.Y, r.X, r.Height, r.Width));
+					Host.WriteRect(lParam, horizontal || msg == 1050 ? r : new Rectangle(r.Y, r.X, r.Height, r.Width));
 					return true;
 			}
 			return false;

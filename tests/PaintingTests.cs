@@ -50,9 +50,13 @@ namespace Skybound.VisualStyles.Tests
 						AssertPixel(Tab, image, other.X, other.Y);
 					}
 
-					// the strip is drawn upright, then turned over onto the bottom edge
+					// the strip is drawn upright, then turned over onto the bottom edge; so is the theme's body
+					// image, white with the face colour along its foot, which now runs along the top of the page
 					using (Bitmap image = Painter.Print(bottom))
 					{
+						Rectangle display = bottom.DisplayRectangle;
+						AssertPixel(Color.FromArgb(0xEC, 0xE9, 0xD8), image, display.X + display.Width / 2, display.Y);
+						AssertPixel(White, image, display.X + display.Width / 2, display.Bottom - 2);
 						Point selected = Inside(bottom.GetTabRect(0), true), other = Inside(bottom.GetTabRect(1), false);
 						AssertPixel(White, image, selected.X, selected.Y);
 						AssertPixel(Tab, image, other.X, other.Y);
@@ -124,7 +128,8 @@ namespace Skybound.VisualStyles.Tests
 				using (Form form = new Form())
 				{
 					TrackBar bar = new TrackBar { Size = new Size(200, 45), TickStyle = TickStyle.Both, Value = 4 };
-					form.Controls.Add(bar);
+					TrackBar vertical = new TrackBar { Location = new Point(0, 50), Size = new Size(45, 200), Orientation = Orientation.Vertical, Value = 4 };
+					form.Controls.AddRange(new Control[] { bar, vertical });
 					Ui.Show(form);
 					Rectangle thumb = TrackBarRenderer.GetThumbRectangle(bar);
 					using (Bitmap image = Painter.Print(bar))
@@ -133,6 +138,11 @@ namespace Skybound.VisualStyles.Tests
 						AssertPixel(SystemColors.ControlDark, image, thumb.X + thumb.Width / 2, thumb.Top - 3);
 						AssertPixel(SystemColors.ControlDark, image, thumb.X + thumb.Width / 2, thumb.Bottom + 2);
 					}
+
+					// a vertical bar's track runs down the bar under the thumb, to near its foot
+					thumb = TrackBarRenderer.GetThumbRectangle(vertical);
+					using (Bitmap image = Painter.Print(vertical))
+						AssertPixel(Color.FromArgb(0xF0, 0xF0, 0xEA), image, thumb.X + thumb.Width / 2, vertical.ClientSize.Height - 12);
 				}
 			});
 		}

@@ -154,7 +154,7 @@ namespace WindowsStandIn
 			switch (msg)
 			{
 				case 1040:	// TBM_GETNUMTICS
-					answer = bar.TickStyle == TickStyle.None ? 0 : range / frequency + 1;
+					answer = bar.TickStyle == TickStyle.None ? 0 : (range + frequency - 1) / frequency + 1;	// a tick every frequency step short of the end, and both ends
 					return true;
 				case 1039:	// TBM_GETTICPOS
 					int value = (index + 1) * frequency;

@@ -89,9 +89,9 @@ namespace VisualStyleControls {
 			Rectangle thumbRect = GetThumbRectForPainting(trackBar);
 
 			int count = NativeMethods.SendMessage(new HandleRef(trackBar, trackBar.Handle), TBM_GETNUMTICS, 0, 0);
-			// The native tick count is scaled by TickFrequency so that Paint, which keeps only
-			// every TickFrequency-th entry, still draws each tick.
-			count *= trackBar.TickFrequency;
+			// The native tick count already follows TickFrequency and includes both ends, which
+			// are computed here; count is left with the middle ticks.
+			count -= 2;
 
 			// the first and last ticks sit at the ends of the channel
 			int[] ticks = new int[count + 2];
@@ -148,8 +148,7 @@ namespace VisualStyleControls {
 
 		/// <summary>The frequency of ticks.</summary>
 		public int TickFrequency {
-			// Values below 1 read as 1, which keeps the modulo in Paint away from division by
-			// zero.
+			// Values below 1 read as 1.
 			get { return _frequency < 1 ? 1 : _frequency; }
 			set { _frequency = value; }
 		}
@@ -164,8 +163,8 @@ namespace VisualStyleControls {
 				return;
 
 			// Painting goes to an off-screen bitmap first and is copied to g at the end; the
-			// bitmap itself is never disposed here.
-			Bitmap baseImage = new Bitmap(rect.Width, rect.Height);
+			// bitmap is disposed when Paint returns.
+			using Bitmap baseImage = new Bitmap(rect.Width, rect.Height);
 			Graphics baseGraphics = Graphics.FromImage(baseImage);
 
 			try {
@@ -189,10 +188,6 @@ namespace VisualStyleControls {
 					Rectangle rcTick;
 
 					for (int i = 0; i < TickPositions.Length; i++) {
-						// only every TickFrequency-th tick and the last one are drawn
-						if (i % TickFrequency != 0 && i != TickPositions.Length - 1)
-							continue;
-
 						// the first and last pip are longer
 						int pipHeight = (i == 0 || i == TickPositions.Length - 1) ? 4 : 3;
 

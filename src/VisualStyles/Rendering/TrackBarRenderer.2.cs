@@ -96,9 +96,9 @@ namespace Skybound.VisualStyles.Rendering
 			Rectangle thumbRect = GetThumbRect(trackBar);
 			
 			int ntics = NativeWindowMethods.SendMessage(new System.Runtime.InteropServices.HandleRef(trackBar, trackBar.Handle), 1040, 0, 0);
-			// The array has ntics + 2 entries: the two ends computed here plus one per tick the
-			// control reports.
-			ntics *= trackBar.TickFrequency;
+			// The control's count already follows the tick frequency and includes both ends, so
+			// the array has the two ends computed here plus one per middle tick it reports.
+			ntics -= 2;
 			
 			// allocate elements for starting/ending tics
 			int[] ticks = new int[ntics + 2];
@@ -213,7 +213,7 @@ namespace Skybound.VisualStyles.Rendering
 		{
 			get
 			{
-				// Values below 1 are treated as 1, so the modulo in Render never divides by zero.
+				// Values below 1 are treated as 1.
 				if (_tickFrequency >= 1)
 				{
 					return _tickFrequency;
@@ -263,13 +263,6 @@ namespace Skybound.VisualStyles.Rendering
 						
 						for (int i = 0; i < _ticks.Length; i++)
 						{
-							// Only every TickSpacing-th tick is drawn, but the last tick is always
-							// drawn.
-							if (i % TickSpacing != 0 && i != _ticks.Length - 1)
-							{
-								continue;
-							}
-							
 							// the first and last ticks are longer
 							int height = (i != 0 && i != _ticks.Length - 1) ? 3 : 4;
 							rectangle2 = new Rectangle(_ticks[i], 0, 1, height);

@@ -60,11 +60,8 @@ namespace Skybound.VisualStyles.Rendering
 				FlipRectangleXY(ref r);
 			}
 
-			// The native tick count is multiplied by TickFrequency, so the drawing loop can step
-			// through positions by that frequency.
+			// The native tick count already follows TickFrequency and counts both end ticks.
 			int tickCount = User32.SendMessage(new HandleRef(control, control.Handle), Winapi.TBM_GETNUMTICS, 0, 0);
-			if (control.TickFrequency > 0)
-				tickCount *= control.TickFrequency;
 
 			int[] ticks = new int[tickCount];
 
@@ -114,11 +111,6 @@ namespace Skybound.VisualStyles.Rendering
 
 				for (int i = 0; i < ticks.Length; i++)
 				{
-					// Skips ticks that are not on the frequency step, but always keeps the last
-					// tick.
-					if (trackBar.TickFrequency != 0 && i % trackBar.TickFrequency != 0 && i != ticks.Length - 1)
-						continue;
-
 					// End ticks are 4 pixels long and inner ticks 3.
 					int height = (i == 0 || i == ticks.Length - 1) ? 4 : 3;
 

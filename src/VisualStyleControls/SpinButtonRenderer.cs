@@ -58,9 +58,9 @@ namespace VisualStyleControls {
 			if (!OwnerControl.Enabled)
 				return 4;
 			if (state == PressState.Pressed)
-				return 2;
-			if (state == PressState.Hot)
 				return 3;
+			if (state == PressState.Hot)
+				return 2;
 			// Any state that is neither Pressed nor Hot, including the default, maps to the normal
 			// look.
 			return 1;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Threading;
 using Skybound.VisualStyles.Subclasses;
 using System.Windows.Forms;
 
@@ -63,10 +64,10 @@ namespace Skybound.VisualStyles
                     {
                         // Counts live activations across all scopes, so when the count climbs from
                         // 0 to 1 again after every scope was disposed, the controls are subclassed
-                        // again.
-                        Activations++;
+                        // again. The count is changed atomically, as scopes live on several threads
+                        // and the finalizer thread disposes them.
                         // If this is the first activation, subclass common controls
-                        if (Activations == 1)
+                        if (Interlocked.Increment(ref Activations) == 1)
                         {
                             ControlSubclass.Initialize();
                         }
@@ -115,14 +116,14 @@ namespace Skybound.VisualStyles
                         // Ensure that the cookie is cleared to ensure we don't try to deactivate twice
                         Cookie = IntPtr.Zero;
                         
-                        Activations--;
+                        Interlocked.Decrement(ref Activations);
                     }
                 } catch(SEHException)
                 {
                     // Even though we failed, cookie is clear to ensure we don't try to deactivate twice
                     Cookie = IntPtr.Zero;
 
-                    Activations--;
+                    Interlocked.Decrement(ref Activations);
                 }
             }
         }

@@ -80,6 +80,6 @@ namespace Skybound.VisualStyles
         /// <summary>
         /// The blend color.
         /// </summary>
-        Blend = 3824
+        Blend = 5102
     }
 }

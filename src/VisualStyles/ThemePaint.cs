@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Security;
+using System.Text;
 using System.Windows.Forms;
 
 namespace Skybound.VisualStyles
@@ -288,15 +289,15 @@ namespace Skybound.VisualStyles
 			{
 				if (hTheme.IsValid)
 				{
-					// The buffer holds 128 characters and 127 is passed as the limit, so a
-					// terminating '\0' is always there for IndexOf to find.
-					string filename = new string('\0', 128);
+					// The buffer holds 128 characters and 127 is passed as the limit, so the
+					// terminating '\0' always fits.
+					StringBuilder filename = new StringBuilder(128);
 
 					// 3001 is TMT_FILENAME
 					if ((iResult = UxTheme.GetThemeFilename(hTheme.Handle, themePart, themeState, 3001,
 						filename, 127)) == 0)
 					{
-						return filename.Substring(0, filename.IndexOf('\0'));
+						return filename.ToString();
 					}
 				}
 			}
@@ -308,12 +309,11 @@ namespace Skybound.VisualStyles
 		{
 			get
 			{
-				// 256 characters with a limit of 255 leaves room for the '\0' that the Substring
-				// below cuts at.
-				string path = new string('\0', 256);
+				// 256 characters with a limit of 255 leaves room for the terminating '\0'.
+				StringBuilder path = new StringBuilder(256);
 				if (UxTheme.GetCurrentThemeName(path, 255, null, 0, null, 0) == 0)
 				{
-					return path.Substring(0, path.IndexOf('\0'));
+					return path.ToString();
 				}
 
 				return null;
@@ -324,10 +324,10 @@ namespace Skybound.VisualStyles
 		{
 			get
 			{
-				string color = new string('\0', 256);
+				StringBuilder color = new StringBuilder(256);
 				if (UxTheme.GetCurrentThemeName(null, 0, color, 255, null, 0) == 0)
 				{
-					return color.Substring(0, color.IndexOf('\0'));
+					return color.ToString();
 				}
 
 				return null;
@@ -393,8 +393,10 @@ namespace Skybound.VisualStyles
 
 			private static void ThemeInformation_ThemeChanged(object sender, EventArgs e)
 			{
-				// A theme change makes every cached handle stale, so the cache is swapped for an
-				// empty one; the old handles are not closed here.
+				// A theme change makes every cached handle stale, so they are closed and the cache
+				// is swapped for an empty one.
+				foreach (Htheme cached in HthemeCache)
+					if (cached.IsValid) UxTheme.CloseThemeData(cached.Handle);
 				HthemeCache = new Htheme[KnownThemeClasses.Length];
 			}
 

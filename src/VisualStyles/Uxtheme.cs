@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Security;
+using System.Text;
 
 namespace Skybound.VisualStyles
 {
@@ -58,14 +59,14 @@ namespace Skybound.VisualStyles
 		public static extern int DrawThemeText(IntPtr hTheme, IntPtr hdc, int iPartId, int iStateId, [MarshalAs(UnmanagedType.LPWStr)]String pszText, int iCharCount, int dwTextFlag, int dwTextFlags2, ref RECT pRect);
 
 		[DllImport("uxtheme", CharSet=CharSet.Unicode)]
-		public static extern int GetThemeFilename(IntPtr hTheme, int iPartId, int iStateId, int iPropId, [MarshalAs(UnmanagedType.LPWStr)] string pszThemeFilename, int cchMaxBuffChars);
+		public static extern int GetThemeFilename(IntPtr hTheme, int iPartId, int iStateId, int iPropId, StringBuilder pszThemeFilename, int cchMaxBuffChars);
 
 		/// <summary>
 		/// Each buffer that is passed must have room for its length argument plus the terminator.
 		/// Null with a length of 0 skips that part.
 		/// </summary>
 		[DllImport("uxtheme", CharSet=CharSet.Unicode, ExactSpelling=true)]
-		public static extern int GetCurrentThemeName(string stringThemeName, int lengthThemeName, string stringColorName, int lengthColorName, string stringSizeName, int lengthSizeName);
+		public static extern int GetCurrentThemeName(StringBuilder stringThemeName, int lengthThemeName, StringBuilder stringColorName, int lengthColorName, StringBuilder stringSizeName, int lengthSizeName);
 
 		[DllImport("uxtheme", ExactSpelling=true)]
 		public static extern bool IsAppThemed( );

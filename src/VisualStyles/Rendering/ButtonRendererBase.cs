@@ -266,8 +266,8 @@ namespace Skybound.VisualStyles.Rendering
 				Render(memoryGraphics);
 			}
 			
-			// copy the buffer to the target device context
-			NativeWindowMethods.BitBlt(hdc, Bounds.Left, Bounds.Top, Bounds.Width, Bounds.Height, bufferHdc, 0, 0, SRCCOPY);
+			// copy the buffer to the target device context, from where the content was drawn
+			NativeWindowMethods.BitBlt(hdc, Bounds.Left, Bounds.Top, Bounds.Width, Bounds.Height, bufferHdc, Bounds.Left, Bounds.Top, SRCCOPY);
 		}
 		
 		public override void Render(System.Drawing.Graphics g)
@@ -326,6 +326,7 @@ namespace Skybound.VisualStyles.Rendering
 							for (int i = 0; i < rgn.Length; i++)
 							{
 								Rectangle r = Rectangle.Ceiling(rgn[i].GetBounds(g));
+								rgn[i].Dispose();
 								
 								// Grows the measured text box by one pixel on each side
 								// horizontally and shifts it up. For example, (10, 8, 30, 12)
@@ -334,11 +335,10 @@ namespace Skybound.VisualStyles.Rendering
 								r.Width += 2;
 								r.Height += 2;
 								
-								// Keeps the right edge within Bounds.Width, which treats Bounds as
-								// starting at X 0.
-								if (r.Right > Bounds.Width)
+								// Keeps the right edge within Bounds.
+								if (r.Right > Bounds.Right)
 								{
-									r.Width = Bounds.Width - r.X;
+									r.Width = Bounds.Right - r.X;
 								}
 								
 								ControlPaint.DrawFocusRectangle(g, r);

@@ -66,10 +66,10 @@ namespace Skybound.VisualStyles.Rendering
 				Rectangle textRect = new Rectangle(bounds.X + 6, bounds.Y, captionSize.Width - 6, captionSize.Height);
 				if (rightToLeft) textRect.X = bounds.Right - textRect.Width - 6;
 
-				// Builds a region from the bounds and the caption gap so the frame line is kept
-				// out of the caption area. The previous clip is restored after drawing.
+				// Builds a region from the bounds less the caption gap and clips to it, so the frame
+				// line is kept out of the caption area. The previous clip is restored after drawing.
 				using (WindowsRegion region = new WindowsRegion(bounds, textRect))
-				using (WindowsRegion oldRegion = dc.CombineClip(region, WindowsCombineMode.Union))
+				using (WindowsRegion oldRegion = dc.CombineClip(region, WindowsCombineMode.Intersect))
 				{
 					DrawBox(groupBox, dc, enabled, r, clipBounds);
 					dc.SetClip(oldRegion);
@@ -80,7 +80,7 @@ namespace Skybound.VisualStyles.Rendering
 				Point point = textRect.Location + new Size(0, captionSize.Height / 2);
 				if (enhancedText)
 				{
-					ThemePaint.DrawText(dc.Handle, ThemeClasses.Button, Winapi.BP_GROUPBOX, 0, text,
+					ThemePaint.DrawText(dc.Handle, ThemeClasses.Button, Winapi.BP_GROUPBOX, enabled ? Winapi.GBS_NORMAL : Winapi.GBS_DISABLED, text,
 						Rectangle.FromLTRB(point.X + 1, bounds.Y, bounds.Right - 8, 32767), textFlags);
 				}
 				else

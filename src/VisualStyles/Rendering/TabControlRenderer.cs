@@ -159,7 +159,7 @@ internal sealed class TabControlRenderer
 				// When the theme asks for a tiled body, brushes built from the three bitmaps
 				// replace them and the bitmaps are released. DrawTabPage checks the brushes before
 				// the bitmaps, so only one of the two sets is ever in use.
-				int transp = ThemePaint.GetEnumValue(ThemeClasses.Tab, 10, 0, 4004);
+				int transp = ThemePaint.GetEnumValue(ThemeClasses.Tab, 9, 0, 4004);
 
 				// *** brushes ***
 
@@ -684,9 +684,9 @@ internal sealed class TabControlRenderer
 						// The escaped font draws past the tab, so the caption is clipped to the
 						// tab minus 2 pixels and the earlier clip is restored afterwards. The icon
 						// is drawn before this clip is set.
-						dc.CombineClip(Rectangle.Inflate(button, -2, -2), WindowsCombineMode.Intersect);
+						dc.CombineClip(Rectangle.Inflate(button, -2, -2), WindowsCombineMode.Intersect)?.Dispose();
 						dc.TextColor = ThemePaint.GetForeColor(tabControl, ThemeClasses.Tab, 0, 0);
-						Gdi32.TextOut(hdc, text.X, text.Y, tabPage.Text, tabPage.Text.Length);
+						DrawMirroredText(tabControl, hdc, text.X, text.Y, text, tabPage.Text);
 						dc.SetClip(oldClip);
 					}
 				}
@@ -800,7 +800,7 @@ internal sealed class TabControlRenderer
 		Font baseFont = tab.Font;
 
 		// LOGFONTs are cached per Font instance, and entries are never removed here. Escapement is
-		// set on each call, after the cache lookup.
+		// set on each call, after the cache lookup, since tab controls of every alignment share it.
 		object logFontEntry = LogFontCache[baseFont]!;
 		WindowsFont.LOGFONT logFont;
 
@@ -819,6 +819,7 @@ internal sealed class TabControlRenderer
 
 		// this is required for Windows 2000 to honor the character rotations.
 		// for Windows XP and Vista, the escapement is overridden in favor of vertical character rotations.      
+		logFont.lfEscapement = 0;
 		if (!IsMirrored(tab))
 		{
 			switch (tab.Alignment)

@@ -69,11 +69,11 @@ namespace Skybound.VisualStyles.Rendering
 			
 			if (state == ControlState.Pressed)
 			{
-				return 2;
+				return 3;
 			}
 			else if (state == ControlState.Hot)
 			{
-				return 3;
+				return 2;
 			}
 			
 			// Any other state is drawn as normal.

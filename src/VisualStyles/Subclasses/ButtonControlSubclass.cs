@@ -103,9 +103,8 @@ namespace Skybound.VisualStyles.Subclasses
             {
                 int state = User32.GetAsyncKeyState(Keys.Space);
                 // GetAsyncKeyState sets the high bit while the key is down and the low bit if it
-                // was pressed since the last call; only the exact value -32767 (0x8001) counts
-                // here, so a held key already reported by an earlier call reads as not down.
-                return state == -32767;
+                // was pressed since the last call; only the high bit tells that it is down now.
+                return (state & 0x8000) != 0;
             }
         }
 

@@ -52,10 +52,10 @@ namespace Skybound.VisualStyles.Subclasses
 					using (DeviceContext dc = new DeviceContext(this.Handle))
 					{
 						var clientRectangle = ControlSubclass.GetClientRectangle(this.Handle, CoordSpace.Window);
-						// The region is shifted by the client origin to match the window DC. The
-						// client rectangle is then united into it.
+						// The region is shifted by the client origin to match the window DC, then
+						// kept inside the client rectangle.
 						ItemMaskRegion.Offset(clientRectangle.Location.X, clientRectangle.Location.Y);
-						ItemMaskRegion.Combine(clientRectangle, WindowsCombineMode.Union);
+						ItemMaskRegion.Combine(clientRectangle, WindowsCombineMode.Intersect);
 						dc.FillRegion(Control.BackColor, ItemMaskRegion);
 					}
 
@@ -103,9 +103,9 @@ namespace Skybound.VisualStyles.Subclasses
 				}
 			}
 
-			CheckedListBoxItemRenderer.DrawItem(DeviceContext.FromHandle(dis.Hdc), box, dis.ItemID, dis.rcItem.ToRectangle(), (DrawItemState)dis.ItemState);
+			CheckedListBoxItemRenderer.DrawItem(DeviceContext.FromHandle(dis.Hdc), box, dis.ItemID, itemRectangle, (DrawItemState)dis.ItemState);
 			if (ItemMaskRegion != null)
-				ItemMaskRegion.Combine(dis.rcItem.ToRectangle(), WindowsCombineMode.Exclude);
+				ItemMaskRegion.Combine(itemRectangle, WindowsCombineMode.Exclude);
 
 			return true;
 		}

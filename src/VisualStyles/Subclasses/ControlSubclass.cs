@@ -615,10 +615,10 @@ namespace Skybound.VisualStyles.Subclasses
             {
                 Rectangle transparentBounds = GetTransparentBounds();
                 transparentBounds.Offset(BufferLocation);
-                // CombineClip seems to return the previous clip, and SetClip restores it after the
+                // CombineClip returns the previous clip, and SetClip restores it after the
                 // background is drawn. Without the restore, later drawing into the shared buffer
                 // stays limited to this control's area.
-                using (WindowsRegion clipRegion = buffer.DC.CombineClip(transparentBounds, WindowsCombineMode.Union))
+                using (WindowsRegion clipRegion = buffer.DC.CombineClip(transparentBounds, WindowsCombineMode.Intersect))
                 {
                     PaintControlBackground(buffer.DC, BufferLocation);
                     buffer.DC.SetClip(clipRegion);
@@ -828,10 +828,10 @@ namespace Skybound.VisualStyles.Subclasses
         private bool WmUpdateUIState(ref Message m)
         {
             // The default handler runs first, so the window's own state updates before the flags
-            // are read from wParam.
+            // are read back from it; wParam holds an action and the flags it changes, not the state.
             Window.DefWndProc(ref m);
 
-            UpdateUIState(m.WParam.ToInt32());
+            UpdateUIState();
             return true;
         }
 
@@ -938,6 +938,7 @@ namespace Skybound.VisualStyles.Subclasses
 
             private void Control_Disposed(object sender, EventArgs e)
             {
+                Buffers.Remove(_Control);
                 Dispose();
             }
 

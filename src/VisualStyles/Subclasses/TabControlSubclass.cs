@@ -154,7 +154,7 @@ namespace Skybound.VisualStyles.Subclasses
 					// origin first.
 					relativeClipBounds.Offset(-dc.Origin.X, -dc.Origin.Y);
 
-					originalClip = dc.CombineClip(relativeClipBounds, Skybound.Windows.Graphics.WindowsCombineMode.Union);
+					originalClip = dc.CombineClip(relativeClipBounds, Skybound.Windows.Graphics.WindowsCombineMode.Intersect);
 				}
 
 				if ((flags & PaintControlFlags.OnlyDisplayRectangle) == 0)
@@ -199,7 +199,7 @@ namespace Skybound.VisualStyles.Subclasses
 
 				case TabAlignment.Right:
 				default:
-					return Rectangle.FromLTRB(Control.DisplayRectangle.X, 0, Size.Width, Size.Height);
+					return Rectangle.FromLTRB(Control.DisplayRectangle.Right, 0, Size.Width, Size.Height);
 			}
 		}
 

@@ -233,9 +233,11 @@ namespace Skybound.Windows.Graphics
 		/// <returns>A WindowsRegion representing the clipped region, or null if there is no clipping.</returns>
 		public WindowsRegion GetClip()
 		{
-			IntPtr hRgn;
-			if (GetClipRgn(Handle, out hRgn) == 1) return null;
-			return hRgn == IntPtr.Zero ? null : WindowsRegion.FromHandle(hRgn, true);
+			// GetClipRgn fills a region that exists already, and returns 1 when there is a clip.
+			WindowsRegion rgn = new WindowsRegion(System.Drawing.Rectangle.Empty);
+			if (GetClipRgn(Handle, rgn.Handle) == 1) return rgn;
+			rgn.Dispose();
+			return null;
 		}
 
 		/// <summary>Sets the clip of this device context.</summary>
@@ -494,7 +496,7 @@ namespace Skybound.Windows.Graphics
 
 		/// <summary>Retrieves a handle identifying the current application-defined clipping region for the specified device context.</summary>
 		[DllImport("gdi32")]
-		private extern static int GetClipRgn(IntPtr hdc, out IntPtr hRgn);
+		private extern static int GetClipRgn(IntPtr hdc, IntPtr hRgn);
 
 		/// <summary>The SelectClipRgn function selects a region as the current clipping region for the specified device context.</summary>
 		/// <param name="hdc">Handle to the device context.</param>

@@ -154,8 +154,8 @@ namespace Skybound.Windows.Graphics
 		}
 
 		/// <summary>
-		/// Display-compatible bitmaps leave BitsPtr at zero; Format relies on that to recognise
-		/// them.
+		/// Display-compatible and monochrome bitmaps leave BitsPtr at zero; Format tells them
+		/// apart by their depth.
 		/// </summary>
 		public WindowsBitmap(int width, int height, WindowsBitmapFormat format)
 		{
@@ -186,7 +186,7 @@ namespace Skybound.Windows.Graphics
 					// the bottom of the image.
 					BitmapInfo.bmiHeader.biHeight = height;
 					BitmapInfo.bmiHeader.biPlanes = 1;
-					BitmapInfo.bmiHeader.biBitCount = 32;
+					BitmapInfo.bmiHeader.biBitCount = (short) format;
 					BitmapInfo.bmiHeader.biCompression = BI_RGB;
 					// The format's numeric value is used as bits per pixel: 100x50 at 32 gives
 					// 100*50*32/8 = 20000 bytes.
@@ -289,8 +289,9 @@ namespace Skybound.Windows.Graphics
 			get
 			{
 				// A non-zero BitsPtr means a DIB, whose format value equals its bit depth, e.g. 32
-				// bpp maps to value 32.
-				if (BitsPtr == IntPtr.Zero)
+				// bpp maps to value 32. A monochrome bitmap has no bits pointer either; its depth
+				// of 1 tells it apart.
+				if (BitsPtr == IntPtr.Zero && BitsPerPixel != 1)
 					return WindowsBitmapFormat.DisplayCompatible;
 				else
 					return (WindowsBitmapFormat) BitsPerPixel;

@@ -59,7 +59,7 @@ namespace Skybound.Windows.Graphics
 			AssignHandle(CreateRectRgn(rectangle.X, rectangle.Y, rectangle.Right, rectangle.Bottom), true);
 
 			using (WindowsRegion xRegion = new WindowsRegion(exclude))
-				Combine(xRegion, WindowsCombineMode.Xor);
+				Combine(xRegion, WindowsCombineMode.Exclude);
 		}
 
 		public WindowsRegion(IntPtr windowHandle, bool eraseUpdateRegion)

@@ -63,11 +63,11 @@ namespace Skybound.Windows.Graphics
         /// Aligns the reference point with the character's baseline. This value must be used in conjunction with the
         /// <see cref="Left"/>, <see cref="Right"/>, or <see cref="Center"/> flags
         /// </summary>
-        VerticalBaseLine = 0x00000002,
+        VerticalBaseLine = 0x00000018,
 
         /// <summary>
         /// Centers about the point.
         /// </summary>
-        VerticalCenter = 0x00000003
+        VerticalCenter = 0x00000006
     }
 }

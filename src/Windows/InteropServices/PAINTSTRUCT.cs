@@ -38,7 +38,7 @@ namespace Skybound.Windows.InteropServices
         /// <summary>
         /// Reserved; used internally by the system.
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 33)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
         public byte[] rgbReserved;
     }
 }

@@ -2,7 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using Skybound.VisualStyles;
+using Skybound.VisualStyles.Rendering;
 using Skybound.VisualStyles.Subclasses;
+using Skybound.Windows.InteropServices;
 using Xunit;
 
 namespace Skybound.VisualStyles.Tests
@@ -133,6 +135,16 @@ namespace Skybound.VisualStyles.Tests
 					bool keyboard = (bool)typeof(Control).GetProperty("ShowKeyboardCues", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(button, null);
 					Assert.Equal(focus, VisualStyleProvider.ShouldShowFocusCues(button));
 					Assert.Equal(keyboard, VisualStyleProvider.ShouldShowKeyboardCues(button));
+
+					// a subclass follows WM_UPDATEUISTATE: UIS_CLEAR (2) of UISF_HIDEFOCUS (1) shows the
+					// focus cues and leaves the keyboard cues as they were
+					TabControl tabs = new TabControl();
+					form.Controls.Add(tabs);
+					Ui.Pump();
+					Assert.True(ControlRenderer.ShouldShowKeyboardCues(tabs));
+					User32.SendMessage(tabs.Handle, Msgs.WM_UPDATEUISTATE, new IntPtr(0x10002), IntPtr.Zero);
+					Assert.True(ControlRenderer.ShouldShowFocusCues(tabs));
+					Assert.True(ControlRenderer.ShouldShowKeyboardCues(tabs));
 				}
 			});
 		}

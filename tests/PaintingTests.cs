@@ -1,7 +1,12 @@
 using System;
+using System.Collections;
 using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
+using System.Runtime.InteropServices;
 using Skybound.VisualStyles.Rendering;
+using Skybound.VisualStyles.Subclasses;
+using Skybound.Windows.InteropServices;
 using Xunit;
 using TrackBarRenderer = Skybound.VisualStyles.Rendering.TrackBarRenderer;
 
@@ -92,6 +97,11 @@ namespace Skybound.VisualStyles.Tests
 						AssertPixel(Frame, image, 6, fontHeight / 2);
 						Assert.NotEqual(Frame.ToArgb() & 0xFFFFFF, image.GetPixel(75, fontHeight / 2 - 2).ToArgb() & 0xFFFFFF);
 					}
+
+					// the clip of the caller's DC still holds for the caption drawn after the frame
+					using (Bitmap image = Painter.Print(captioned, Rectangle.FromLTRB(0, fontHeight + 2, 150, 80)))
+						for (int x = 0; x < 150; x++)
+							AssertPixel(Color.Magenta, image, x, fontHeight / 2);
 				}
 			});
 		}
@@ -109,7 +119,8 @@ namespace Skybound.VisualStyles.Tests
 		{
 			Ui.Run(delegate
 			{
-				using (Form form = new Form { BackColor = Color.Navy })
+				Form form = new Form { BackColor = Color.Navy };
+				using (form)
 				{
 					Panel panel = new Panel { Size = new Size(100, 50) };
 					form.Controls.Add(panel);
@@ -117,6 +128,11 @@ namespace Skybound.VisualStyles.Tests
 					using (Bitmap image = Painter.Print(panel))
 						AssertPixel(Color.Navy, image, 50, 25);
 				}
+
+				// the form's paint buffer is let go with the form
+				Hashtable buffers = (Hashtable)typeof(ControlSubclass).GetNestedType("WindowBuffer", BindingFlags.NonPublic)
+					.GetField("Buffers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+				Assert.False(buffers.Contains(form));
 			});
 		}
 
@@ -129,7 +145,8 @@ namespace Skybound.VisualStyles.Tests
 				{
 					TrackBar bar = new TrackBar { Size = new Size(200, 45), TickStyle = TickStyle.Both, Value = 4 };
 					TrackBar vertical = new TrackBar { Location = new Point(0, 50), Size = new Size(45, 200), Orientation = Orientation.Vertical, Value = 4 };
-					form.Controls.AddRange(new Control[] { bar, vertical });
+					TrackBar stepped = new TrackBar { Location = new Point(50, 50), Size = new Size(200, 45), TickStyle = TickStyle.Both, TickFrequency = 3 };
+					form.Controls.AddRange(new Control[] { bar, vertical, stepped });
 					Ui.Show(form);
 					Rectangle thumb = TrackBarRenderer.GetThumbRectangle(bar);
 					using (Bitmap image = Painter.Print(bar))
@@ -143,6 +160,13 @@ namespace Skybound.VisualStyles.Tests
 					thumb = TrackBarRenderer.GetThumbRectangle(vertical);
 					using (Bitmap image = Painter.Print(vertical))
 						AssertPixel(Color.FromArgb(0xF0, 0xF0, 0xEA), image, thumb.X + thumb.Width / 2, vertical.ClientSize.Height - 12);
+
+					// with a tick every third value, each tick that the control places between the ends is drawn
+					HandleRef handle = new HandleRef(stepped, stepped.Handle);
+					thumb = TrackBarRenderer.GetThumbRectangle(stepped);
+					using (Bitmap image = Painter.Print(stepped))
+						for (int i = 0; i < User32.SendMessage(handle, Winapi.TBM_GETNUMTICS, 0, 0) - 2; i++)
+							AssertPixel(SystemColors.ControlDark, image, User32.SendMessage(handle, Winapi.TBM_GETTICPOS, i, 0), thumb.Top - 3);
 				}
 			});
 		}

@@ -112,6 +112,33 @@ namespace Skybound.VisualStyles.Tests
 		}
 
 		[Fact]
+		public void RegionsAndClipsKeepWhatTheyAreGiven()
+		{
+			Ui.Run(delegate
+			{
+				// an exclude rectangle reaching past the main one only takes out the overlap
+				using (WindowsRegion region = new WindowsRegion(new Rectangle(0, 0, 10, 10), new Rectangle(5, 5, 10, 10)))
+				{
+					Assert.True(region.IntersectsWith(new Rectangle(1, 1, 2, 2)));
+					Assert.False(region.IntersectsWith(new Rectangle(6, 6, 2, 2)));
+					Assert.False(region.IntersectsWith(new Rectangle(11, 11, 2, 2)));
+				}
+
+				using (WindowsBitmap bitmap = new WindowsBitmap(20, 20))
+				using (DeviceContext dc = new DeviceContext(bitmap))
+				{
+					Assert.Null(dc.GetClip());
+					dc.SetClip(new WindowsRegion(new Rectangle(2, 3, 4, 5)));
+					using (WindowsRegion clip = dc.GetClip())
+						Assert.Equal(new Rectangle(2, 3, 4, 5), clip.Bounds);
+				}
+
+				using (WindowsBitmap mono = new WindowsBitmap(8, 8, WindowsBitmapFormat.Format1bpp))
+					Assert.Equal(WindowsBitmapFormat.Format1bpp, mono.Format);
+			});
+		}
+
+		[Fact]
 		public void CheckedListItemOutOfRangeOnlyClearsItsBounds()
 		{
 			Ui.Run(delegate

@@ -26,8 +26,6 @@ internal sealed class TabControlRenderer
 	private const int DT_CALCRECT = 0x400;
 	private const int DT_NOPREFIX = 0x800;
 	private const int DT_HIDEPREFIX = 0x100000;
-	private const int GWL_EXSTYLE = -20;
-	private const int WS_EX_LAYOUTRTL = 0x400000;
 	private const int ST_TILE = 2;
 
 	private static WindowsBitmap? BitmapDown;
@@ -771,7 +769,7 @@ internal sealed class TabControlRenderer
 	{
 		// Mirroring is read from the window's extended style rather than from the RightToLeft
 		// property.
-		return ((User32.GetWindowLong(tab.Handle, unchecked((uint)GWL_EXSTYLE)) & WS_EX_LAYOUTRTL) != 0);
+		return ((User32.GetWindowLong(tab.Handle, User32.GWL_EXSTYLE) & User32.WS_EX_LAYOUTRTL) != 0);
 	}
 
 	/// <summary>
@@ -858,7 +856,7 @@ internal sealed class TabControlRenderer
 			int w = rct.Right - rct.Left;
 
 			// get the existing state, since we're about to twiddle it
-			Gdi32.SetGraphicsMode(hdc, 2);
+			Gdi32.SetGraphicsMode(hdc, Gdi32.GM_ADVANCED);
 			Gdi32.GetWorldTransform(hdc, out var xRtl);
 			XFORM xtr = new XFORM();
 
@@ -915,7 +913,7 @@ internal sealed class TabControlRenderer
 			}
 
 			Gdi32.SetWorldTransform(hdc, ref xRtl);
-			Gdi32.SetGraphicsMode(hdc, 1);
+			Gdi32.SetGraphicsMode(hdc, Gdi32.GM_COMPATIBLE);
 		}
 		else
 		{

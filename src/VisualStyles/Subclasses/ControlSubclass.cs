@@ -483,8 +483,8 @@ namespace Skybound.VisualStyles.Subclasses
                 case Msgs.WM_PAINT: return WmPaint(ref m);
                 case Msgs.WM_PRINT: return WmPrint(ref m);
                 case Msgs.WM_PRINTCLIENT: return WmPrintClient(ref m);
-                case 0x85: return WmNcPaint(ref m);
-                case 0x128: return WmUpdateUIState(ref m);
+                case Msgs.WM_NCPAINT: return WmNcPaint(ref m);
+                case Msgs.WM_UPDATEUISTATE: return WmUpdateUIState(ref m);
             }
 
             return false;
@@ -692,10 +692,10 @@ namespace Skybound.VisualStyles.Subclasses
                     // control's position. The old origin is restored right after, because the same
                     // DC is used again below or by the caller.
                     Point origin = dc.OffsetOrigin(difference.X - location.X, difference.Y - location.Y);
-                    // An lParam of 4 asks the parent to paint its client area. When the parent's
+                    // PRF_CLIENT asks the parent to paint its client area. When the parent's
                     // subclass does not handle the message, the control falls back to painting its
                     // own background.
-                    Message message = Message.Create(parentHandle, Msgs.WM_PRINTCLIENT, dc.Handle, new IntPtr(4));
+                    Message message = Message.Create(parentHandle, Msgs.WM_PRINTCLIENT, dc.Handle, new IntPtr(User32.PRF_CLIENT));
                     // Calling PreProcessMessage directly means a parent with themes disabled, or
                     // visual styles off, returns false and hands the work to the fallback.
                     paintTransparentBackground = !parentSubclass.PreProcessMessage(ref message);
@@ -740,11 +740,11 @@ namespace Skybound.VisualStyles.Subclasses
 
         private bool WmPrint(ref Message m)
         {
-            // Flag value 2 asks for the non-client area to be printed. The default printing runs
+            // PRF_NONCLIENT asks for the non-client area to be printed. The default printing runs
             // first, then the themed edge is drawn over it.
-            uint flags = (uint)m.LParam.ToInt32();
+            int flags = m.LParam.ToInt32();
 
-            if (((flags & 2u) == 2u) &&
+            if (((flags & User32.PRF_NONCLIENT) == User32.PRF_NONCLIENT) &&
                 HasClientEdge)
             {
                 BaseWndProc(ref m);
@@ -812,17 +812,17 @@ namespace Skybound.VisualStyles.Subclasses
 
         private void UpdateUIState()
         {
-            // The initial cue state is read from the window. After that, WM_UPDATEUISTATE (0x128)
-            // keeps it current.
+            // The initial cue state is read from the window. After that, WM_UPDATEUISTATE keeps
+            // it current.
             UpdateUIState(User32.SendMessage(Handle, Msgs.WM_QUERYUISTATE, 0, 0));
         }
 
         private void UpdateUIState(int value)
         {
             ShowFocusCues = ((value & User32.UISF_HIDEFOCUS) == 0);
-            // Bit 0x2 hides keyboard accelerators, and HideFocus hides focus rectangles. A cleared
-            // bit means the cue is shown.
-            ShowKeyboardCues = ((value & 0x2) == 0);
+            // HideAccel hides keyboard accelerators, and HideFocus hides focus rectangles. A
+            // cleared bit means the cue is shown.
+            ShowKeyboardCues = ((value & User32.UISF_HIDEACCEL) == 0);
         }
 
         private bool WmUpdateUIState(ref Message m)
@@ -877,9 +877,9 @@ namespace Skybound.VisualStyles.Subclasses
         {
             public bool PreFilterMessage(ref Message m)
             {
-                // Message 1 is WM_CREATE. Each newly created window is checked once, and controls
-                // that already have a subclass are skipped.
-                if (m.Msg == 1)
+                // Each newly created window is checked once, and controls that already have a
+                // subclass are skipped.
+                if (m.Msg == Msgs.WM_CREATE)
                 {
                     Control control = Control.FromHandle(m.HWnd);
                     if (control != null && !ControlMap.Contains(control) && VisualStyleFilter.IsVisualStyleEnhanced(control))

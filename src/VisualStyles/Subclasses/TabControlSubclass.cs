@@ -30,16 +30,16 @@ namespace Skybound.VisualStyles.Subclasses
 		{
 			switch (m.Msg)
 			{
-				case 0x0200: // WM_MOUSEMOVE
+				case Msgs.WM_MOUSEMOVE:
 					return WmMouseMove(ref m);
 
-				case 0x02A3: // WM_MOUSELEAVE
+				case Msgs.WM_MOUSELEAVE:
 					return WmMouseLeave(ref m);
 
-				case 0x0114: // WM_HSCROLL
+				case Msgs.WM_HSCROLL:
 					return WmHScroll(ref m);
 
-				case 0x2000 + 0x004E: // WM_REFLECT + WM_NOTIFY
+				case Msgs.WM_REFLECT + Msgs.WM_NOTIFY:
 					return WmReflectNotify(ref m);
 			}
 

@@ -2,6 +2,7 @@ using System;
 using System.Drawing.Drawing2D;
 using System.Reflection;
 using System.Windows.Forms;
+using Skybound.Windows.InteropServices;
 
 
 namespace Skybound.VisualStyles.Subclasses
@@ -51,7 +52,7 @@ namespace Skybound.VisualStyles.Subclasses
 		{
 			switch (m.Msg)
 			{
-				case 0x46:  // WM_WINDOWPOSCHANGING
+				case Msgs.WM_WINDOWPOSCHANGING:
 					Control.Invalidate();	// Fixes the painting artifact that appears when moving the TabControl
 					break;
 			}

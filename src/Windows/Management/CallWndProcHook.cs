@@ -4,6 +4,7 @@ namespace Skybound.Windows.Management
 	using System.Windows.Forms;
 	using System.Runtime.InteropServices;
 	using System.Security.Permissions;
+	using Skybound.Windows.InteropServices;
 
 	/// <summary>
 	/// A hook that may be used to intercept messages sent to any window associated with the current thread.
@@ -52,7 +53,7 @@ namespace Skybound.Windows.Management
 				{
 					// Only WM_CREATE goes to the filter, and the filter sees it before the window
 					// handles it. Its result is ignored, so the message is never blocked.
-					if (cwp.Message == 1) // WM_CREATE
+					if (cwp.Message == Msgs.WM_CREATE)
 					{
 						Message msg = Message.Create(cwp.HWnd, cwp.Message, cwp.WParam, cwp.LParam);
 						MessageFilter.PreFilterMessage(ref msg);

@@ -47,9 +47,9 @@ namespace VisualStyleControls {
 		/// <param name="g">The <see cref="Graphics"/> to paint on.</param>
 		public override void Paint(Graphics g) {
 			// Both halves share ContentBounds as the clip, so each arrow is drawn into its own
-			// half but clipped to the same area; part 1 is the up arrow and part 2 the down arrow.
-			ThemePaint.Draw(g, OwnerControl, ThemeClasses.Spin, 1, ToInt(_upState), GetUpperHalf(OwnerControl), ContentBounds);
-			ThemePaint.Draw(g, OwnerControl, ThemeClasses.Spin, 2, ToInt(_downState), GetLowerHalf(OwnerControl), ContentBounds);
+			// half but clipped to the same area.
+			ThemePaint.Draw(g, OwnerControl, ThemeClasses.Spin, ThemeParts.SpinUp, ToInt(_upState), GetUpperHalf(OwnerControl), ContentBounds);
+			ThemePaint.Draw(g, OwnerControl, ThemeClasses.Spin, ThemeParts.SpinDown, ToInt(_downState), GetLowerHalf(OwnerControl), ContentBounds);
 		}
 
 		private int ToInt(PressState state) {

@@ -178,7 +178,7 @@ namespace VisualStyleControls {
 				Rectangle tickRect = RotateRect(ThumbRect);
 
 				// draw tracker
-				ThemePaint.Draw(baseGraphics, OwnerControl, ThemeClasses.Trackbar, BarOrientation == Orientation.Horizontal ? 1 : 2, 0, ChannelRect, ContentBounds);
+				ThemePaint.Draw(baseGraphics, OwnerControl, ThemeClasses.Trackbar, BarOrientation == Orientation.Horizontal ? ThemeParts.TrackBarTrack : ThemeParts.TrackBarTrackVert, 0, ChannelRect, ContentBounds);
 
 				// draw slider
 				ThemePaint.Draw(baseGraphics, OwnerControl, ThemeClasses.Trackbar, GetThumbPartNumber(), (int)ThumbState, ThumbRect, ContentBounds);
@@ -233,21 +233,21 @@ namespace VisualStyleControls {
 			if (BarOrientation == Orientation.Vertical) {
 				switch (TickPlacement) {
 					case TickStyle.Both:
-						return 6;
+						return ThemeParts.TrackBarThumbVert;
 					case TickStyle.TopLeft:
-						return 7;
+						return ThemeParts.TrackBarThumbLeft;
 					default:
-						return 8;
+						return ThemeParts.TrackBarThumbRight;
 				}
 			}
 			else {
 				switch (TickPlacement) {
 					case TickStyle.Both:
-						return 3;
+						return ThemeParts.TrackBarThumb;
 					case TickStyle.TopLeft:
-						return 5;
+						return ThemeParts.TrackBarThumbTop;
 					default:
-						return 4;
+						return ThemeParts.TrackBarThumbBottom;
 				}
 			}
 		}

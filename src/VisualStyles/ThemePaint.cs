@@ -200,12 +200,12 @@ namespace Skybound.VisualStyles
 
 		public static int GetProgressChunkWidth(Control control)
 		{
-			return GetMetric(control, ThemeClasses.Progress, 1, 0, UxTheme.TMT_PROGRESSCHUNKSIZE);
+			return GetMetric(control, ThemeClasses.Progress, ThemeParts.ProgressBar, 0, UxTheme.TMT_PROGRESSCHUNKSIZE);
 		}
 
 		public static int GetProgressChunkSpace(Control control)
 		{
-			return GetMetric(control, ThemeClasses.Progress, 1, 0, UxTheme.TMT_PROGRESSSPACESIZE);
+			return GetMetric(control, ThemeClasses.Progress, ThemeParts.ProgressBar, 0, UxTheme.TMT_PROGRESSSPACESIZE);
 		}
 
 		/// <summary>

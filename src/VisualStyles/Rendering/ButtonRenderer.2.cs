@@ -33,7 +33,7 @@ namespace Skybound.VisualStyles.Rendering
 		{
 			get
 			{
-				return 1;
+				return ThemeParts.ButtonPushButton;
 			}
 		}
 

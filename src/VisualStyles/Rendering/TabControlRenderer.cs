@@ -44,7 +44,7 @@ internal sealed class TabControlRenderer
 			// The theme sizing margins are taken off the bounds so the top body image lines up
 			// with the page. For example, margins (2,1,-2,-3) turn (10,10)-(110,60) into
 			// (8,9)-(112,63).
-			Rectangle sz = ThemePaint.AdjustSizingRectangle(ThemeClasses.Tab, 9, 0, default(Rectangle));
+			Rectangle sz = ThemePaint.AdjustSizingRectangle(ThemeClasses.Tab, ThemeParts.TabPane, 0, default(Rectangle));
 
 			// The clip is limited to the page before the bounds are enlarged, so the bigger image
 			// never paints outside the original page.
@@ -52,7 +52,7 @@ internal sealed class TabControlRenderer
 			bounds = Rectangle.FromLTRB(bounds.X - sz.X, bounds.Y - sz.Y, bounds.Right - sz.Width,
 					bounds.Bottom - sz.Height);
 
-			ThemePaint.Draw(dc.Handle, ThemeInformation.ThemeControl.Handle, ThemeClasses.Tab, 9, 0, bounds, clipBounds);
+			ThemePaint.Draw(dc.Handle, ThemeInformation.ThemeControl.Handle, ThemeClasses.Tab, ThemeParts.TabPane, 0, bounds, clipBounds);
 		}
 		else
 		{
@@ -94,7 +94,7 @@ internal sealed class TabControlRenderer
 
 	private static void LoadRotatedBodyBitmaps(DeviceContext dc)
 	{
-		string? name = ThemePaint.GetFilename(ThemeClasses.Tab, 9, 0);
+		string? name = ThemePaint.GetFilename(ThemeClasses.Tab, ThemeParts.TabPane, 0);
 
 		if (name != null && name.Length > 0)
 		{
@@ -108,7 +108,7 @@ internal sealed class TabControlRenderer
 				using WindowsBitmap wb = new WindowsBitmap(hModule, name, true);
 				size = wb.Size;
 
-				Rectangle rc = ThemePaint.AdjustSizingRectangle(ThemeClasses.Tab, 9, 0, new Rectangle(0, 0, size.Width, size.Height));
+				Rectangle rc = ThemePaint.AdjustSizingRectangle(ThemeClasses.Tab, ThemeParts.TabPane, 0, new Rectangle(0, 0, size.Width, size.Height));
 				using DeviceContext sourceDC = new DeviceContext(wb);
 				using DeviceContext tempDC = new DeviceContext();
 				POINTAPI[] points = new POINTAPI[3];
@@ -157,7 +157,7 @@ internal sealed class TabControlRenderer
 				// When the theme asks for a tiled body, brushes built from the three bitmaps
 				// replace them and the bitmaps are released. DrawTabPage checks the brushes before
 				// the bitmaps, so only one of the two sets is ever in use.
-				int transp = ThemePaint.GetEnumValue(ThemeClasses.Tab, 9, 0, 4004);
+				int transp = ThemePaint.GetEnumValue(ThemeClasses.Tab, ThemeParts.TabPane, 0, 4004);
 
 				// *** brushes ***
 
@@ -250,7 +250,7 @@ internal sealed class TabControlRenderer
 		if (tabControl.Alignment == TabAlignment.Top)
 		{
 			rectDisplay.Offset(bounds.Location);
-			ThemePaint.Draw(dc.Handle, ThemeClasses.Tab, 9, 0, rectDisplay);
+			ThemePaint.Draw(dc.Handle, ThemeClasses.Tab, ThemeParts.TabPane, 0, rectDisplay);
 			DrawButtons(dc, tabControl, buttons, bounds, uprightDisplay);
 		}
 		else
@@ -309,7 +309,7 @@ internal sealed class TabControlRenderer
 			// paint the background into the upright main DC
 			for (int i = 0; i < 4; i++)
 			{
-				ThemePaint.Draw(scratch.Handle, tabControl.Handle, ThemeClasses.Tab, 9, 0, rectDisplay, rects[i]);
+				ThemePaint.Draw(scratch.Handle, tabControl.Handle, ThemeClasses.Tab, ThemeParts.TabPane, 0, rectDisplay, rects[i]);
 			}
 
 			DrawButtons(scratch, tabControl, buttons, uprightClient, uprightDisplay);
@@ -397,9 +397,9 @@ internal sealed class TabControlRenderer
 		int part = 0;
 		// The theme part ids are 1 for an interior tab, 2 for the first, 3 for the last and 4 for
 		// a single tab that touches both edges.
-		if (isLeft) part = isRight ? 4 : 2;    // one tab with both edges, or the first tab
-		else if (isRight) part = 3;     // the last tab
-		else part = 1;  // interior tab
+		if (isLeft) part = isRight ? ThemeParts.TabItemBothEdge : ThemeParts.TabItemLeftEdge;    // one tab with both edges, or the first tab
+		else if (isRight) part = ThemeParts.TabItemRightEdge;     // the last tab
+		else part = ThemeParts.TabItem;  // interior tab
 
 		ThemePaint.Draw(dc.Handle, ThemeClasses.Tab, part, GetTabButtonStateID(state), rect);
 	}
@@ -663,7 +663,7 @@ internal sealed class TabControlRenderer
 						ThemePaint.DrawText(
 								hdc,
 								ThemeClasses.Tab,
-								1,
+								ThemeParts.TabItem,
 								1,
 								tabPage.Text,
 								text,

@@ -41,14 +41,14 @@ namespace Skybound.VisualStyles.Rendering
 			NativeRect rect;
 			// Reading trackBar.Handle creates the window if needed. The rectangle comes back in
 			// the control's own coordinates.
-			NativeWindowMethods.SendMessage(new System.Runtime.InteropServices.HandleRef(trackBar, trackBar.Handle), 1049, 0, out rect);
+			NativeWindowMethods.SendMessage(new System.Runtime.InteropServices.HandleRef(trackBar, trackBar.Handle), Winapi.TBM_GETTHUMBRECT, 0, out rect);
 			return rect.ToRectangle();
 		}
 		
 		private static Rectangle GetThumbRect(System.Windows.Forms.TrackBar trackBar)
 		{
 			NativeRect rect;
-			NativeWindowMethods.SendMessage(new System.Runtime.InteropServices.HandleRef(trackBar, trackBar.Handle), 1049, 0, out rect);
+			NativeWindowMethods.SendMessage(new System.Runtime.InteropServices.HandleRef(trackBar, trackBar.Handle), Winapi.TBM_GETTHUMBRECT, 0, out rect);
 			if (trackBar.Orientation == Orientation.Vertical)
 			{
 				Swap(ref rect);
@@ -74,7 +74,7 @@ namespace Skybound.VisualStyles.Rendering
 		private static Rectangle GetChannelBounds(System.Windows.Forms.TrackBar trackBar)
 		{
 			NativeRect rect;
-			NativeWindowMethods.SendMessage(new System.Runtime.InteropServices.HandleRef(trackBar, trackBar.Handle), 1050, 0, out rect);
+			NativeWindowMethods.SendMessage(new System.Runtime.InteropServices.HandleRef(trackBar, trackBar.Handle), Winapi.TBM_GETCHANNELRECT, 0, out rect);
 			if (trackBar.Orientation == Orientation.Vertical)
 			{
 				Swap(ref rect);
@@ -86,7 +86,7 @@ namespace Skybound.VisualStyles.Rendering
 		private static Rectangle GetChannelRect(System.Windows.Forms.TrackBar trackBar)
 		{
 			NativeRect rect;
-			NativeWindowMethods.SendMessage(new System.Runtime.InteropServices.HandleRef(trackBar, trackBar.Handle), 1050, 0, out rect);
+			NativeWindowMethods.SendMessage(new System.Runtime.InteropServices.HandleRef(trackBar, trackBar.Handle), Winapi.TBM_GETCHANNELRECT, 0, out rect);
 			return rect.ToRectangle();
 		}
 
@@ -95,7 +95,7 @@ namespace Skybound.VisualStyles.Rendering
 			Rectangle channelRect = GetChannelRect(trackBar);
 			Rectangle thumbRect = GetThumbRect(trackBar);
 			
-			int ntics = NativeWindowMethods.SendMessage(new System.Runtime.InteropServices.HandleRef(trackBar, trackBar.Handle), 1040, 0, 0);
+			int ntics = NativeWindowMethods.SendMessage(new System.Runtime.InteropServices.HandleRef(trackBar, trackBar.Handle), Winapi.TBM_GETNUMTICS, 0, 0);
 			// The control's count already follows the tick frequency and includes both ends, so
 			// the array has the two ends computed here plus one per middle tick it reports.
 			ntics -= 2;
@@ -110,7 +110,7 @@ namespace Skybound.VisualStyles.Rendering
 			// allocate middle tics
 			for (int i = 0; i < ntics; i++)
 			{
-				ticks[i + 1] = NativeWindowMethods.SendMessage(new System.Runtime.InteropServices.HandleRef(trackBar, trackBar.Handle), 1039, i, 0);
+				ticks[i + 1] = NativeWindowMethods.SendMessage(new System.Runtime.InteropServices.HandleRef(trackBar, trackBar.Handle), Winapi.TBM_GETTICPOS, i, 0);
 			}
 			
 			return ticks;
@@ -246,7 +246,7 @@ namespace Skybound.VisualStyles.Rendering
 					ThemePaint.DrawBackground(g, Control, DrawBounds);
 					
 					// draw channel
-					ThemePaint.Draw(g, Control, ThemeClasses.Trackbar, (TrackOrientation != Orientation.Horizontal) ? 2 : 1, 0, _channelBounds, DrawBounds);
+					ThemePaint.Draw(g, Control, ThemeClasses.Trackbar, (TrackOrientation != Orientation.Horizontal) ? Winapi.TKP_TRACKVERT : Winapi.TKP_TRACK, 0, _channelBounds, DrawBounds);
 					
 					// draw thumb
 					ThemePaint.Draw(g, Control, ThemeClasses.Trackbar, GetThumbPartId(), (int)State, _thumbBounds, DrawBounds);
@@ -319,22 +319,22 @@ namespace Skybound.VisualStyles.Rendering
 				switch (TickPlacement)
 				{
 					case TickStyle.Both:
-						return 6;
+						return Winapi.TKP_THUMBVERT;
 					case TickStyle.TopLeft:
-						return 7;
+						return Winapi.TKP_THUMBLEFT;
 					default:
-						return 8;
+						return Winapi.TKP_THUMBRIGHT;
 				}
 			}
 			
 			switch (TickPlacement)
 			{
 				case TickStyle.Both:
-					return 3;
+					return Winapi.TKP_THUMB;
 				case TickStyle.TopLeft:
-					return 5;
+					return Winapi.TKP_THUMBTOP;
 				default:
-					return 4;
+					return Winapi.TKP_THUMBBOTTOM;
 			}
 		}
 	}

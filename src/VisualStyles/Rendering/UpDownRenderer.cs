@@ -55,8 +55,8 @@ namespace Skybound.VisualStyles.Rendering
 		
 		public override void Render(Graphics g)
 		{
-			ThemePaint.Draw(g, Control, ThemeClasses.Spin, 1, GetState(UpState), GetUpBounds(Control), DrawBounds);
-			ThemePaint.Draw(g, Control, ThemeClasses.Spin, 2, GetState(DownState), GetDownBounds(Control), DrawBounds);
+			ThemePaint.Draw(g, Control, ThemeClasses.Spin, ThemeParts.SpinUp, GetState(UpState), GetUpBounds(Control), DrawBounds);
+			ThemePaint.Draw(g, Control, ThemeClasses.Spin, ThemeParts.SpinDown, GetState(DownState), GetDownBounds(Control), DrawBounds);
 		}
 		
 		private int GetState(ControlState state)

@@ -157,11 +157,11 @@ internal sealed class TabControlRenderer
 				// When the theme asks for a tiled body, brushes built from the three bitmaps
 				// replace them and the bitmaps are released. DrawTabPage checks the brushes before
 				// the bitmaps, so only one of the two sets is ever in use.
-				int transp = ThemePaint.GetEnumValue(ThemeClasses.Tab, ThemeParts.TabPane, 0, 4004);
+				int sizingType = ThemePaint.GetEnumValue(ThemeClasses.Tab, ThemeParts.TabPane, 0, 4004);
 
 				// *** brushes ***
 
-				if (transp == ST_TILE)
+				if (sizingType == ST_TILE)
 				{
 					BrushDown = new WindowsBrush(BitmapDown);
 					BrushLeft = new WindowsBrush(BitmapLeft);
@@ -263,16 +263,16 @@ internal sealed class TabControlRenderer
 			// Vista: matches bounds
 			// XP: matches eclient and bounds
 
-			Rectangle rectContent0 = Rectangle.FromLTRB(uprightDisplay.X, uprightDisplay.Y + 2, uprightDisplay.Right, uprightDisplay.Bottom - 5);
+			Rectangle rectContent = Rectangle.FromLTRB(uprightDisplay.X, uprightDisplay.Y + 2, uprightDisplay.Right, uprightDisplay.Bottom - 5);
 			// Bottom alignment with top content
 
 			// top never painted by native control:
 			Rectangle[] rects = new[]
 				{
-						new Rectangle(0, 0, uprightClient.Width, rectContent0.Y),
-						new Rectangle(0, rectContent0.Y, rectContent0.X, rectContent0.Height),
-						new Rectangle(rectContent0.Right, rectContent0.Y, uprightClient.Right - rectContent0.Right, rectContent0.Height),
-						new Rectangle(0, rectContent0.Bottom, uprightClient.Width, uprightClient.Bottom - rectContent0.Bottom)
+						new Rectangle(0, 0, uprightClient.Width, rectContent.Y),
+						new Rectangle(0, rectContent.Y, rectContent.X, rectContent.Height),
+						new Rectangle(rectContent.Right, rectContent.Y, uprightClient.Right - rectContent.Right, rectContent.Height),
+						new Rectangle(0, rectContent.Bottom, uprightClient.Width, uprightClient.Bottom - rectContent.Bottom)
 					};
 
 			POINTAPI[] ptsArray = new POINTAPI[3];
@@ -573,14 +573,14 @@ internal sealed class TabControlRenderer
 						GetTextExtentPoint32(hdc, tabPage.Text, tabPage.Text.Length, out SIZE textSize);
 
 						// get the preferred the unconstrained size
-						int v = textSize.cx;
+						int contentLength = textSize.cx;
 
 						// add padding for the text and image
 						if (imageSize.Width > 0)
-							v += (vertical ? imageSize.Height : imageSize.Width) + 6;
+							contentLength += (vertical ? imageSize.Height : imageSize.Width) + 6;
 
 						// find the extra pixels that need drawing
-						int pad = Math.Max(((vertical ? text.Height : text.Width) - v) / 2, -4);
+						int pad = Math.Max(((vertical ? text.Height : text.Width) - contentLength) / 2, -4);
 
 						if (pad >= -4)  // -4 indicates the error condition
 						{
@@ -857,7 +857,7 @@ internal sealed class TabControlRenderer
 
 			// get the existing state, since we're about to twiddle it
 			Gdi32.SetGraphicsMode(hdc, Gdi32.GM_ADVANCED);
-			Gdi32.GetWorldTransform(hdc, out var xRtl);
+			Gdi32.GetWorldTransform(hdc, out var savedTransform);
 			XFORM xtr = new XFORM();
 
 			// matrix that glides to the right and wraps onto the next lines
@@ -912,7 +912,7 @@ internal sealed class TabControlRenderer
 				Gdi32.TextOut(hdc, tab.Width - x - w, y, text, text.Length);
 			}
 
-			Gdi32.SetWorldTransform(hdc, ref xRtl);
+			Gdi32.SetWorldTransform(hdc, ref savedTransform);
 			Gdi32.SetGraphicsMode(hdc, Gdi32.GM_COMPATIBLE);
 		}
 		else

@@ -254,31 +254,31 @@ namespace Skybound.VisualStyles.Rendering
 					// draw ticks
 					if (TickPlacement != TickStyle.None)
 					{
-						// flag draws ticks above or left of the thumb, and flag2 below or right,
-						// depending on orientation.
-						bool flag = TickPlacement == TickStyle.Both || TickPlacement == TickStyle.TopLeft;
-						bool flag2 = TickPlacement == TickStyle.Both || TickPlacement == TickStyle.BottomRight;
-						Rectangle rectangle = GetNormalizedRectangle(_thumbBounds);
-						Rectangle rectangle2 = Rectangle.Empty;
+						// topLeft draws ticks above or left of the thumb, and bottomRight below or
+						// right, depending on orientation.
+						bool topLeft = TickPlacement == TickStyle.Both || TickPlacement == TickStyle.TopLeft;
+						bool bottomRight = TickPlacement == TickStyle.Both || TickPlacement == TickStyle.BottomRight;
+						Rectangle thumb = GetNormalizedRectangle(_thumbBounds);
+						Rectangle tickRect = Rectangle.Empty;
 						
 						for (int i = 0; i < _ticks.Length; i++)
 						{
 							// the first and last ticks are longer
 							int height = (i != 0 && i != _ticks.Length - 1) ? 3 : 4;
-							rectangle2 = new Rectangle(_ticks[i], 0, 1, height);
+							tickRect = new Rectangle(_ticks[i], 0, 1, height);
 							
-							if (flag)
+							if (topLeft)
 							{
 								// Each tick sits 1 px outside the thumb and is transposed back for
 								// vertical bars.
-								rectangle2.Y = rectangle.Top - rectangle2.Height - 1;
-								g.FillRectangle(SystemBrushes.ControlDark, GetNormalizedRectangle(rectangle2));
+								tickRect.Y = thumb.Top - tickRect.Height - 1;
+								g.FillRectangle(SystemBrushes.ControlDark, GetNormalizedRectangle(tickRect));
 							}
 							
-							if (flag2)
+							if (bottomRight)
 							{
-								rectangle2.Y = rectangle.Bottom + 1;
-								g.FillRectangle(SystemBrushes.ControlDark, GetNormalizedRectangle(rectangle2));
+								tickRect.Y = thumb.Bottom + 1;
+								g.FillRectangle(SystemBrushes.ControlDark, GetNormalizedRectangle(tickRect));
 							}
 						}
 					}

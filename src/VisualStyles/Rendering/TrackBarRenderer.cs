@@ -103,7 +103,7 @@ namespace Skybound.VisualStyles.Rendering
 
 				// Thumb and channel are flipped into the horizontal layout. Ticks are computed
 				// along X, with Y measured across the bar.
-				Rectangle et = Orientate(horizontal, thumb);
+				Rectangle orientedThumb = Orientate(horizontal, thumb);
 				Rectangle tr = Orientate(horizontal, rect);
 				Rectangle tickRect = Rectangle.Empty;
 
@@ -120,7 +120,7 @@ namespace Skybound.VisualStyles.Rendering
 					{
 						// Top and left ticks sit 1 pixel above the thumb, and bottom and right
 						// ticks 1 pixel below it.
-						tickRect.Y = et.Top - tickRect.Height - 1;
+						tickRect.Y = orientedThumb.Top - tickRect.Height - 1;
 						r = Orientate(horizontal, tickRect);
 						r.Offset(bounds.X, bounds.Y);
 						dc.FillRectangle(SystemColors.ControlDark, r);
@@ -128,7 +128,7 @@ namespace Skybound.VisualStyles.Rendering
 
 					if (bottomRight)
 					{
-						tickRect.Y = et.Bottom + 1;
+						tickRect.Y = orientedThumb.Bottom + 1;
 						r = Orientate(horizontal, tickRect);
 						r.Offset(bounds.X, bounds.Y);
 						dc.FillRectangle(SystemColors.ControlDark, r);

@@ -13,10 +13,10 @@ namespace Skybound.VisualStyles.Rendering
 		#region Private Fields
 		
 		// bounds of control
-		private Rectangle _r;
+		private Rectangle _bounds;
 		
 		// bounds of control when rendered with themes
-		private Rectangle _rt;
+		private Rectangle _drawBounds;
 		
 		private Image _image;
 		private string _text;
@@ -57,8 +57,8 @@ namespace Skybound.VisualStyles.Rendering
 				throw new System.ArgumentNullException("obj");
 			}
 
-			this._r = obj._r;
-			this._rt = obj._rt;
+			this._bounds = obj._bounds;
+			this._drawBounds = obj._drawBounds;
 			this._text = obj._text;
 			this._font = obj._font;
 			this._backColor = obj._backColor;
@@ -87,8 +87,8 @@ namespace Skybound.VisualStyles.Rendering
 			
 			// Only the size is taken, so Bounds starts at 0,0 in the control's own coordinates
 			// rather than its parent's. DrawBounds starts out identical to it.
-			_r.Size = c.Size;
-			_rt = _r;
+			_bounds.Size = c.Size;
+			_drawBounds = _bounds;
 
 			this._text = c.Text;
 			this._font = c.Font;
@@ -258,9 +258,9 @@ namespace Skybound.VisualStyles.Rendering
 		{
 			if (_rightToLeft)
 			{
-				// Flips X within _r. For example, with _r at X 0 and width 100, bounds at X 10 and
-				// width 20 become X 70. Y and the size are unchanged.
-				bounds.X = _r.Right - (bounds.X - _r.Left) - bounds.Width;
+				// Flips X within _bounds. For example, with _bounds at X 0 and width 100, bounds at
+				// X 10 and width 20 become X 70. Y and the size are unchanged.
+				bounds.X = _bounds.Right - (bounds.X - _bounds.Left) - bounds.Width;
 			}
 
 			return bounds;
@@ -298,11 +298,11 @@ namespace Skybound.VisualStyles.Rendering
 		{
 			get
 			{
-				return _r;
+				return _bounds;
 			}
 			set
 			{
-				_r = value;
+				_bounds = value;
 			}
 		}
 		
@@ -313,11 +313,11 @@ namespace Skybound.VisualStyles.Rendering
 		{
 			get
 			{
-				return _rt;
+				return _drawBounds;
 			}
 			set
 			{
-				_rt = value;
+				_drawBounds = value;
 			}
 		}
 		

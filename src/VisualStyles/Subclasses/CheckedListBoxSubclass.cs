@@ -94,11 +94,11 @@ namespace Skybound.VisualStyles.Subclasses
 				}
 				else
 				{
-					PropertyInfo fi = typeof(CheckedListBox).GetProperty("MaxItemWidth", BindingFlags.NonPublic | BindingFlags.Instance);
-					if (null != fi)
+					PropertyInfo maxItemWidthProperty = typeof(CheckedListBox).GetProperty("MaxItemWidth", BindingFlags.NonPublic | BindingFlags.Instance);
+					if (null != maxItemWidthProperty)
 					{
-						int item = (int)fi.GetValue(box, null);
-						itemRectangle.Width = Math.Max(item, itemRectangle.Width);
+						int maxItemWidth = (int)maxItemWidthProperty.GetValue(box, null);
+						itemRectangle.Width = Math.Max(maxItemWidth, itemRectangle.Width);
 					}
 				}
 			}

@@ -356,16 +356,16 @@ namespace Skybound.VisualStyles.Subclasses
                 case CoordSpace.Client: return clientRect;
                 case CoordSpace.Window:
 
-                    User32.GetWindowRect(windowHandle, out RECT rawRect2);
+                    User32.GetWindowRect(windowHandle, out RECT rawWindowRect);
                     var location = PointToScreen(windowHandle, clientRect.Location);
-                    var offset = new Size(rawRect2.Left, rawRect2.Top);
+                    var offset = new Size(rawWindowRect.Left, rawWindowRect.Top);
                     return new Rectangle(location - offset, clientRect.Size);
 
                 case CoordSpace.ParentClient:
 
-                    var clientRect2 = new Rectangle(PointToScreen(windowHandle, clientRect.Location), clientRect.Size);
+                    var screenClientRect = new Rectangle(PointToScreen(windowHandle, clientRect.Location), clientRect.Size);
                     var parentRect = GetClientRectangle(User32.GetParent(windowHandle), CoordSpace.Screen);
-                    return new Rectangle(clientRect2.Location - new Size(parentRect.Location), clientRect2.Size);
+                    return new Rectangle(screenClientRect.Location - new Size(parentRect.Location), screenClientRect.Size);
 
                 default: return new Rectangle(PointToScreen(windowHandle, clientRect.Location), clientRect.Size);
             }
@@ -375,8 +375,8 @@ namespace Skybound.VisualStyles.Subclasses
         ///   Gets the bounds of a window in the specified coordinate space.</summary>
         public static Rectangle GetWindowRectangle(IntPtr windowHandle, CoordSpace space)
         {
-            User32.GetWindowRect(windowHandle, out RECT parentRawRect);
-            var winRect = parentRawRect.ToRectangle();
+            User32.GetWindowRect(windowHandle, out RECT rawRect);
+            var winRect = rawRect.ToRectangle();
 
             switch (space)
             {
@@ -389,8 +389,8 @@ namespace Skybound.VisualStyles.Subclasses
 
                 case CoordSpace.ParentClient:
 
-                    var parentRect2 = GetClientRectangle(User32.GetParent(windowHandle), CoordSpace.Screen);
-                    return new Rectangle(winRect.Location - new Size(parentRect2.Location), winRect.Size);
+                    var parentScreenRect = GetClientRectangle(User32.GetParent(windowHandle), CoordSpace.Screen);
+                    return new Rectangle(winRect.Location - new Size(parentScreenRect.Location), winRect.Size);
 
                 default: return winRect;
             }

@@ -284,8 +284,7 @@ namespace Skybound.VisualStyles
 
 		internal static string GetFilename(string themeClass, int themePart, int themeState)
 		{
-			int iResult = 0;
-			using (Htheme hTheme = new Htheme(themeClass, (Control)null))
+			using (Htheme hTheme = new Htheme(themeClass, null))
 			{
 				if (hTheme.IsValid)
 				{
@@ -294,8 +293,8 @@ namespace Skybound.VisualStyles
 					StringBuilder filename = new StringBuilder(128);
 
 					// 3001 is TMT_FILENAME
-					if ((iResult = UxTheme.GetThemeFilename(hTheme.Handle, themePart, themeState, 3001,
-						filename, 127)) == 0)
+					if (UxTheme.GetThemeFilename(hTheme.Handle, themePart, themeState, 3001,
+						filename, 127) == 0)
 					{
 						return filename.ToString();
 					}
@@ -336,7 +335,7 @@ namespace Skybound.VisualStyles
 
 		internal static int GetEnumValue(string themeClass, int themePart, int themeState, int propertyID)
 		{
-			using (Htheme hTheme = new Htheme(themeClass, (Control)null))
+			using (Htheme hTheme = new Htheme(themeClass, null))
 			{
 				int value;
 
@@ -352,7 +351,7 @@ namespace Skybound.VisualStyles
 
 		internal static void DrawText(IntPtr hdc, string themeClass, int themePart, int themeState, string text, Rectangle bounds, ThemeTextFlags flags)
 		{
-			using (Htheme hTheme = new Htheme(themeClass, (Control)null))
+			using (Htheme hTheme = new Htheme(themeClass, null))
 			{
 				if (hTheme.IsValid)
 				{
@@ -369,7 +368,7 @@ namespace Skybound.VisualStyles
 		internal static Size MeasureText(IntPtr hdc, string text, Size extent, ThemeTextFlags flags)
 		{
 			UxTheme.RECT rc = new UxTheme.RECT(new Rectangle(Point.Empty, extent));
-			int height = DrawText(hdc, text, text.Length, ref rc, (int)flags | 1024); // DT_CALCRECT
+			DrawText(hdc, text, text.Length, ref rc, (int)flags | 1024); // DT_CALCRECT
 
 			return new Size(rc.Right, rc.Bottom);
 		}

@@ -29,8 +29,7 @@ namespace Skybound.VisualStyles.Rendering
 			// captioned boxes.
 			if (text.Length == 0)
 			{
-				int fontHeight = font.Height;
-				DrawBox(groupBox, dc, groupBox.Enabled, Rectangle.FromLTRB(bounds.X, bounds.Y + fontHeight / 2, bounds.Right, bounds.Bottom), clipBounds);
+				DrawBox(groupBox, dc, groupBox.Enabled, Rectangle.FromLTRB(bounds.X, bounds.Y + font.Height / 2, bounds.Right, bounds.Bottom), clipBounds);
 				return;
 			}
 

@@ -442,10 +442,6 @@ internal sealed class TabControlRenderer
 
 	public static void DrawTabControl(DeviceContext dc, TabControl tabControl, Rectangle bounds, Rectangle clipBounds)
 	{
-		Rectangle uprightClip = MakeUpright(tabControl, clipBounds);
-		Size uprightClipSize = uprightClip.Size;
-		Point uprightClipLocation = uprightClip.Location;
-
 		Rectangle[] buttons = GetButtonRectangles(tabControl);
 		DrawBackground(dc, tabControl, buttons, bounds);
 
@@ -613,7 +609,7 @@ internal sealed class TabControlRenderer
 							text.X += imageSize.Width + 6;
 							text.Width -= imageSize.Width + 6;
 
-							p.Y += (text.Height - 1 - imageSize.Height) / 2 + 0;
+							p.Y += (text.Height - 1 - imageSize.Height) / 2;
 						}
 						else if (tabControl.Alignment == TabAlignment.Bottom)
 						{
@@ -621,14 +617,14 @@ internal sealed class TabControlRenderer
 							text.X += imageSize.Width + 6;
 							text.Width -= imageSize.Width + 6;
 
-							p.Y += (text.Height - 1 - imageSize.Height) / 2 + 0;
+							p.Y += (text.Height - 1 - imageSize.Height) / 2;
 						}
 						else if (tabControl.Alignment == TabAlignment.Left)
 						{
 							// icon over text
 
-							p.Y -= (imageSize.Height);
-							p.X += ((text.Width - 4 - imageSize.Width) / 2 + 0);
+							p.Y -= imageSize.Height;
+							p.X += (text.Width - 4 - imageSize.Width) / 2;
 
 							text.Y -= imageSize.Height + 6;
 						}
@@ -636,7 +632,7 @@ internal sealed class TabControlRenderer
 						{
 							// icon over text
 
-							p.X -= (imageSize.Width + ((text.Width - 4 - imageSize.Width) / 2 + 0));
+							p.X -= imageSize.Width + (text.Width - 4 - imageSize.Width) / 2;
 
 							text.Y += imageSize.Height + 6;
 							text.Height -= imageSize.Height + 6;

@@ -104,7 +104,6 @@ namespace Skybound.VisualStyles.Rendering
 				// Thumb and channel are flipped into the horizontal layout. Ticks are computed
 				// along X, with Y measured across the bar.
 				Rectangle orientedThumb = Orientate(horizontal, thumb);
-				Rectangle tr = Orientate(horizontal, rect);
 				Rectangle tickRect = Rectangle.Empty;
 
 				int[] ticks = GetTicks(trackBar);

@@ -234,7 +234,6 @@ namespace Skybound.VisualStyles.Rendering
 		/// <returns>The size, in pixels, of a text string.</returns>
 		public Size MeasureText()
 		{
-			Size size;
 			using (StringFormat fmt = CreateStringFormat())
 			{
 				// The whole string is measured as one character range, so a null Text throws here.
@@ -243,10 +242,8 @@ namespace Skybound.VisualStyles.Rendering
 				
 				// Size.Ceiling rounds each side up, for example 40.2 x 13.6 becomes 41 x 14.
 				// MeasureGraphics is a single Graphics shared by every renderer.
-				size = Size.Ceiling(MeasureGraphics.MeasureCharacterRanges(_text, _font, new RectangleF(0, 0, float.MaxValue, float.MaxValue), fmt)[0].GetBounds(MeasureGraphics).Size);
+				return Size.Ceiling(MeasureGraphics.MeasureCharacterRanges(_text, _font, new RectangleF(0, 0, float.MaxValue, float.MaxValue), fmt)[0].GetBounds(MeasureGraphics).Size);
 			}
-				
-			return size;
 		}
 		
 		/// <summary>

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Skybound.VisualStyles.Tests
 {
-	public class JobTests
+	public class SubclassingTests
 	{
 		[Fact]
 		public void CreateGivesAWorkingScopeThatDisposeEnds()
